@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+internal class SettingsStore
+{
+	internal static Dictionary<string, int> Settings;
+}

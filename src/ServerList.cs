@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.IO;
+using Common;
+using RCRU.Engine;
+namespace RCRU.Configuration
+{
+	public class LocalServerList : List<ServerEntry>
+	{
+		public const string ServerListFilePath = "servers.txt";
+
+		internal void Save(Definitions definitions, Language language)
+		{
+			var output = new List<string>();
+			
+			foreach (ServerEntry entry in this) {
+				if(entry.friendlyName == definitions.GetSingleString(Symbols.AddServer, language)) {
+					continue;
+				}
+				output.Add(entry.DisplayName);
+			}
+			if (File.Exists(ServerListFilePath))
+			{
+				File.Delete(ServerListFilePath);
+			}
+			File.WriteAllLines(ServerListFilePath, output);
+		}
+
+		internal static LocalServerList Load(Definitions definitions, Language language, string filterOnHeader, bool isReadOnly)
+		{
+			LocalServerList list = new LocalServerList();
+			if (!File.Exists(ServerListFilePath))
+			{
+				using (File.CreateText(ServerListFilePath))
+				{
+				}
+			}
+			try
+			{
+				string[] lines = File.ReadAllLines(ServerListFilePath);
+				string currentHeader = Symbols.Local;
+				foreach (string line in lines)
+				{
+					string[] cells = line.Split(new[] { '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
+					if (cells.Length == 1 && cells[0].StartsWith("#"))
+					{
+						currentHeader = cells[0].Trim('#').Trim();
+					}
+					if (currentHeader != filterOnHeader)
+					{
+						continue;
+					}
+					if (cells.Length <= 1)
+					{
+						continue;
+					}
+					ServerEntry serverEntry1 = new ServerEntry(definitions, language);
+					serverEntry1.host = cells[0];
+					if (cells.Length > 1)
+					{
+						serverEntry1.friendlyName = cells[1];
+					}
+					list.Add(serverEntry1);
+				}
+			}
+			catch (IOException)
+			{
+			}
+			if (!isReadOnly)
+			{
+				list.Add(new ServerEntry(definitions, language) { friendlyName = definitions.GetSingleString(Symbols.AddServer, language), host = string.Empty });
+			}
+			return list;
+		}
+	}
+}
