@@ -14,7 +14,7 @@ using RCRU.Screens.Modals;
 
 namespace RCRU.Screens
 {
-	internal class TitleScreen : LocalScreen, IDrawableGameMenuHost
+	internal class TitleScreen : LocalScreen, IDrawableGameMenuHost, ISubMenu
 	{
 		private readonly DrawableGameMenu localGameMenu;
 		private TitleState titleState;

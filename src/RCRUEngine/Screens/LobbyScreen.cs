@@ -11,6 +11,7 @@ using Pixel3D.Audio;
 using RCRU.Engine;
 using RCRU.Engine.UI;
 using RCRU.Engine.UI.Helpers;
+using fwd.rollback;
 using fwd.rollback.input;
 
 namespace RCRU.Screens

@@ -12,7 +12,7 @@ using Pixel3D.Animations;
 using Common;
 using RCRU.Engine.Levels;
 using RCRU.Screens.Modals;
-using Common.GlobalInput;
+using static Common.GlobalInput;
 using RCRU.Engine.UI;
 using RCRU.Engine.LocalData;
 using RCRU.Engine.Audio;
@@ -174,7 +174,7 @@ namespace RCRU.Screens
 				// Update the screen.
 				screen.Update(gameMenu, gameTime, otherScreenHasFocus, coveredByOtherScreen);
 
-				if (screen.ScreenTransition == ScreenTransition.Entering || screen.ScreenTransition == ScreenTransition.Active)
+				if (screen.ScreenTransition == ScreenTransition.TransitionOn || screen.ScreenTransition == ScreenTransition.Active)
 				{
 					if (!otherScreenHasFocus)
 					{

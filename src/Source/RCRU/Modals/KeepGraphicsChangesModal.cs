@@ -1,3 +1,4 @@
+using Pixel3D;
 using RCRU.Engine;
 using RCRU.Engine.UI;
 using RCRU.Engine.UI.Options;

@@ -1,0 +1,6 @@
+namespace RCRU
+{
+	public class UIContext
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Galaxy.Api
+{
+	public enum LobbyCreateResult
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Pixel3D.Animations
+{
+	public class AnimationPlayer
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Pixel3D.Animations.Serialization
+{
+	public class ImageBundleManager
+	{
+	}
+}

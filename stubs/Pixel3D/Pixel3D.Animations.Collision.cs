@@ -1,0 +1,3 @@
+namespace Pixel3D.Animations.Collision
+{
+}

@@ -1,0 +1,6 @@
+namespace Pixel3D
+{
+	public class TagSet
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine.Audio
+{
+	public class AmbientSoundManager
+	{
+	}
+}

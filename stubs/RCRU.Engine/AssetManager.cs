@@ -1,0 +1,6 @@
+namespace RCRU.Engine.AssetManagement
+{
+	public class AssetManager
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine.UI.Options
+{
+	public class EditKeyboardMappingsMenu
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine.LevelBehaviours
+{
+	public class GameSetupLevel
+	{
+	}
+}

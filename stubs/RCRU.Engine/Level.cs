@@ -1,0 +1,6 @@
+namespace RCRU.Engine.Levels
+{
+	public class Level
+	{
+	}
+}

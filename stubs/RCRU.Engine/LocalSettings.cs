@@ -1,0 +1,6 @@
+namespace RCRU.Engine.LocalData
+{
+	public class LocalSettings
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine.Controllers
+{
+	public class PlayerController
+	{
+	}
+}

@@ -1,0 +1,3 @@
+namespace RCRU.Engine.LocalData.OptionsOverrides
+{
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine
+{
+	public class SnowFlakes
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine.Story
+{
+	public class StoryProgress
+	{
+	}
+}

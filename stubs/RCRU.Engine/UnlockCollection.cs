@@ -1,0 +1,6 @@
+namespace RCRU.Engine.Unlocks
+{
+	public class UnlockCollection
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace RCRU.Engine.Actors
+{
+	public enum WeaponType
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Serialization.Context
+{
+	public class DefinitionObjectTable
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Steamworks
+{
+	public struct LobbyChatMsg_t
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Steamworks
+{
+	public struct LobbyKicked_t
+	{
+	}
+}

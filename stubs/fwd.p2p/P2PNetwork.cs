@@ -1,0 +1,6 @@
+namespace fwd.p2p
+{
+	public class P2PNetwork
+	{
+	}
+}

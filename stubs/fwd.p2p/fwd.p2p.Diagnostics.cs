@@ -1,0 +1,3 @@
+namespace fwd.p2p.Diagnostics
+{
+}

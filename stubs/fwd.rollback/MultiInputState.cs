@@ -1,0 +1,6 @@
+namespace fwd.rollback
+{
+	public struct MultiInputState
+	{
+	}
+}

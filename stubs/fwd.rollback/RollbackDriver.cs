@@ -1,0 +1,6 @@
+namespace fwd.rollback
+{
+	public class RollbackDriver
+	{
+	}
+}
