@@ -1,3 +1,0 @@
-namespace Pixel3D.Sorting
-{
-}

@@ -1,0 +1,4 @@
+// Stand-in: the namespace Pixel3D.Serialization, which the game imports; its types stand in the files beside this one.
+namespace Pixel3D.Serialization
+{
+}

@@ -1,0 +1,4 @@
+// Stand-in: the namespace RCRU.Engine.Levels, which the game imports; its types stand in the files beside this one.
+namespace RCRU.Engine.Levels
+{
+}

@@ -1,3 +1,0 @@
-namespace RCRU.Engine.Story.Sections.Mission
-{
-}

@@ -1,3 +1,0 @@
-namespace RCRU.Render.Effects
-{
-}

@@ -1,3 +1,0 @@
-namespace System.Windows.Forms
-{
-}

@@ -1,3 +1,0 @@
-namespace fwd.p2p
-{
-}
