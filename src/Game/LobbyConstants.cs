@@ -18,6 +18,9 @@ namespace RCRU
 		SteamOrGalaxyInviteOnly,
 		SteamOrGalaxyFriendsOnly,
 		SteamOrGalaxyPublic,
+		XBoxLiveMatchmaking,
+		XBoxLiveSearch,
+		PSNLiveMatchmaking,
 	}
 
 	internal static class LobbyConstants

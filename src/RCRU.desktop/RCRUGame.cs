@@ -155,6 +155,19 @@ namespace RCRU
 		}
 		private void InstallCustomWndProc()
 		{
+			if (!OperatingSystem.IsWindows())
+			{
+				// No Win32 window procedure here: typed characters and edit keys come from MonoGame's window events.
+				Window.TextInput += (sender, e) => Common.GlobalInput.Input.EnqueueCharacter(e.Character);
+				Window.KeyDown += (sender, e) =>
+				{
+					int i = Array.IndexOf(new[] { 33, 34, 35, 36, 37, 38, 39, 40, 45, 46 }, (int)e.Key);
+					if (i >= 0)
+						Common.GlobalInput.Input.EnqueueCharacter(new[] { SignalChar.PageUp, SignalChar.PageDown, SignalChar.End, SignalChar.Home, SignalChar.ArrowLeft,
+							SignalChar.ArrowUp, SignalChar.ArrowRight, SignalChar.ArrowDown, SignalChar.Insert, SignalChar.Delete }[i]);
+				};
+				return;
+			}
 			customWndProcKeepAlive = CustomWndProc;
 			originalWndProc = (IntPtr)Win32.SetWindowLong(Window.Handle, -4, (int)Marshal.GetFunctionPointerForDelegate(customWndProcKeepAlive));
 			hIMC = Win32.ImmGetContext(Window.Handle);

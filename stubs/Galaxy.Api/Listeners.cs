@@ -1,34 +1,38 @@
-// Stand-in for the Galaxy SDK: the listener classes the game derives its callbacks from. Nothing calls them here: Galaxy is never signed in.
+// Stand-in for the GOG Galaxy SDK: the listener classes the game derives its callbacks from. Nothing calls them here: Galaxy is never signed in.
 namespace Galaxy.Api
 {
-	public abstract class IAuthListener
+	public abstract class IGalaxyListener
+	{
+	}
+
+	public abstract class IAuthListener : IGalaxyListener
 	{
 		public abstract void OnAuthSuccess();
 		public abstract void OnAuthFailure(FailureReason failureReason);
 		public abstract void OnAuthLost();
 	}
 
-	public abstract class ILobbyLeftListener
+	public abstract class ILobbyLeftListener : IGalaxyListener
 	{
 		public abstract void OnLobbyLeft(GalaxyID lobbyID, bool ioFailure);
 	}
 
-	public abstract class ILobbyCreatedListener
+	public abstract class ILobbyCreatedListener : IGalaxyListener
 	{
 		public abstract void OnLobbyCreated(GalaxyID lobbyID, LobbyCreateResult result);
 	}
 
-	public abstract class ILobbyMemberStateListener
+	public abstract class ILobbyMemberStateListener : IGalaxyListener
 	{
 		public abstract void OnLobbyMemberStateChanged(GalaxyID lobbyID, GalaxyID memberID, LobbyMemberStateChange memberStateChange);
 	}
 
-	public abstract class ILobbyEnteredListener
+	public abstract class ILobbyEnteredListener : IGalaxyListener
 	{
 		public abstract void OnLobbyEntered(GalaxyID lobbyID, LobbyEnterResult result);
 	}
 
-	public abstract class ILobbyMessageListener
+	public abstract class ILobbyMessageListener : IGalaxyListener
 	{
 		public abstract void OnLobbyMessageReceived(GalaxyID lobbyID, GalaxyID senderID, uint messageID, uint messageLength);
 	}

@@ -1,3 +1,5 @@
+using RCRU.Engine;
+
 namespace RCRU
 {
 	/// <summary>
@@ -9,5 +11,6 @@ namespace RCRU
 		public bool steam;
 		public string name;
 		public bool wrongVersion;
+		public DiscoveryData discoveryData;
 	}
 }

@@ -66,17 +66,17 @@ namespace RCRU.Helpers
             return currentState.PlayerInputByIndex(lastState, playerIndex).WentDown(PlayerButton.Start);
         }
 
-        public static bool IsMenuUp(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer)
+        public static bool IsMenuUp(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer = null)
         {
             return currentState.Is(IsMenuUp, lastState, controllingPlayer, out var _);
         }
 
-        public static bool IsMenuDown(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer)
+        public static bool IsMenuDown(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer = null)
         {
             return currentState.Is(IsMenuDown, lastState, controllingPlayer, out var _);
         }
 
-        public static bool IsMenuLeft(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer)
+        public static bool IsMenuLeft(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer = null)
         {
             return currentState.Is(IsMenuLeft, lastState, controllingPlayer, out var _);
         }
@@ -86,7 +86,7 @@ namespace RCRU.Helpers
             return currentState.Is(IsMenuLeft, lastState, controllingPlayer, out playerIndex);
         }
 
-        public static bool IsMenuRight(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer)
+        public static bool IsMenuRight(this MultiInputState currentState, MultiInputState lastState, PlayerIndex? controllingPlayer = null)
         {
             return currentState.Is(IsMenuRight, lastState, controllingPlayer, out var _);
         }

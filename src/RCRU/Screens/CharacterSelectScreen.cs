@@ -187,7 +187,7 @@ namespace RCRU.Screens
                 }
                 else
                 {
-                    save = new SaveGameScreen(uiContext, game, this, networkGameType.Value, fromTitle: false);
+                    save = new SaveGameScreen(uiContext, game, this, networkGameType.Value, isHost: false);
                     ScreenManager.AddScreen(save);
 
                     ExitScreen();

@@ -50,7 +50,7 @@ namespace RCRU.Screens
                 uiContext.localSettings.language,
                 Symbols.Local,
                 false);
-            this.existing = existing;
+            this.existing = existing == null ? null : this.serverList.Find(e => e.host == existing.host && e.friendlyName == existing.friendlyName) ?? existing;
 
             this.IsPopup = true;
 

@@ -306,7 +306,7 @@ namespace RCRU.Screens
 									uiContext.localSettings.language)).X;
 
 							var dgm = new DrawableGameMenu();
-							var m = new AbandonChangesModal(h, x, parent: this);
+							var m = new AbandonChangesModal(h, x, screen: this);
 							dgm.host = m;
 							dgm.playerIndex = r.playerIndex;
 							var screen = new ModalScreen(

@@ -58,7 +58,7 @@ namespace RCRU.Screens
         #endregion
 
         public SaveGameScreen(UIContext uiContext, RCRUGame game, LocalScreen parent,
-            NetworkGameType networkGameType, bool isHost)
+            NetworkGameType networkGameType, bool isHost = false)
             : base(uiContext, game)
         {
             this.parent = parent;

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Pixel3D;
 using Pixel3D.Animations;
 using RCRU.Engine;
 using RCRU.Engine.UI;

@@ -1322,8 +1322,8 @@ namespace RCRU.Screens
             if (dropInSelection[i].Valid)
             {
                 Draw(dropInSelection[i].GetAnimationSet(DrawContext.definitions)[Symbols.Head].Frames[0], new Position(-252 + 82 * (i + 1) + 5, iy));
-                Draw(caret.CurrentFrame, new Position(-252 + 82 * (i + 1) - 8, iy + 5), flipHorizontal: true);
-                Draw(caret.CurrentFrame, new Position(-252 + 82 * (i + 1) - 8 + 25, iy + 5), flipHorizontal: false);
+                Draw(caret.CurrentFrame, new Position(-252 + 82 * (i + 1) - 8, iy + 5), flipX: true);
+                Draw(caret.CurrentFrame, new Position(-252 + 82 * (i + 1) - 8 + 25, iy + 5), flipX: false);
                 if (dropInSource != null)
                 {
                     var hero = dropInSource.GetHeroIfUnlockedAndHasData(dropInSelection[i].characterType);

@@ -40,7 +40,7 @@ namespace RCRU.Screens.Modals
             get { return ((IDrawableGameMenuHost)localHost.host).Height; }
         }
 
-        public void Show(DrawableGameMenu gameMenu, sbyte playerIndex)
+        public void Show(DrawableGameMenu gameMenu, sbyte playerIndex = -1)
         {
             gameMenu.Show(playerIndex);
             gameMenu.itemIndex = 1;

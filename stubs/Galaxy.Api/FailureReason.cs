@@ -1,6 +1,0 @@
-namespace Galaxy.Api
-{
-	public enum FailureReason
-	{
-	}
-}

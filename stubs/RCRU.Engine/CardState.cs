@@ -1,6 +1,0 @@
-namespace RCRU.Engine
-{
-	public enum CardState
-	{
-	}
-}

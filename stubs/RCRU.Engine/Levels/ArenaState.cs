@@ -1,6 +1,0 @@
-namespace RCRU.Engine.Levels
-{
-	public class ArenaState
-	{
-	}
-}

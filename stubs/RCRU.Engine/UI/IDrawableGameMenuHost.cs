@@ -1,6 +1,0 @@
-namespace RCRU.Engine.UI
-{
-	public interface IDrawableGameMenuHost
-	{
-	}
-}

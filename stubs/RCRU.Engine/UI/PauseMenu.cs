@@ -1,0 +1,159 @@
+// Stand-in for the game engine's UI: a player's pause menu (resume, moves, character, options, save, exit; in the arena the exit-arena question), and the other in-game menus screens look for.
+using Common;
+using Pixel3D;
+using RCRU.Engine.Controllers;
+
+namespace RCRU.Engine.UI
+{
+	public class PauseMenu : ListMenuHost
+	{
+		private static readonly string[] StoryItems = { "Resume", "Moves list", "Characters", "Options", "Difficulty", "Save", "Exit to title" };
+		private static readonly string[] ArenaItems = { "Resume", "Moves list", "Exit arena", "Exit to title" };
+		private const int ExitArenaItem = 2;
+
+		// Null once the player resumes: the game state then drops this menu.
+		public new DrawableGameMenu gameMenu;
+		public readonly PlayerController playerInControl;
+		public readonly bool isPlayingInArena;
+		private bool isModalActive, isModalDismissed, modalOnYes;
+		private RCRUGameState gameState;
+
+		public PauseMenu(PlayerController playerInControl, bool isPlayingInArena)
+			: base(new DrawableGameMenu(), null, new Position(-40, 150, 0), 210, 125)
+		{
+			this.playerInControl = playerInControl;
+			this.isPlayingInArena = isPlayingInArena;
+			gameMenu = (DrawableGameMenu)base.gameMenu;
+			gameMenu.host = this;
+			gameMenu.Show(playerInControl.playerIndex);
+		}
+
+		// The exit-arena question: asked, answered (dismissed), and where the answer stands.
+		public bool IsModalActive => isModalActive;
+		public bool IsModalDismissed => isModalDismissed;
+		public bool IsModalOnYes => isModalActive && modalOnYes;
+		public bool IsModalOnNo => isModalActive && !modalOnYes;
+
+		private string[] Items => isPlayingInArena ? ArenaItems : StoryItems;
+
+		protected override string TitleSymbol => "Paused";
+
+		protected override bool CanMove => !isModalActive;
+
+		public override int GetCount(Definitions definitions) => Items.Length;
+
+		protected override string GetLabel(int itemIndex, Definitions definitions, Language language) => Text(definitions, Items[itemIndex], language);
+
+		protected override string GetValue(int itemIndex, Definitions definitions, Language language)
+		{
+			if (isModalActive && itemIndex == ExitArenaItem)
+			{
+				return Text(definitions, modalOnYes ? Symbols.Yes : Symbols.No, language);
+			}
+			return !isPlayingInArena && itemIndex == 4 ? Text(definitions, CurrentDifficulty.ToString(), language) : null;
+		}
+
+		private Difficulty CurrentDifficulty => gameState == null || gameState.fixedDifficulty == Difficulty.Count ? Difficulty.Normal : gameState.fixedDifficulty;
+
+		public override void Update(IReadOnlyContext context, Definitions definitions)
+		{
+			gameState = context.GameState;
+		}
+
+		protected override void ChangeValue(IReadOnlyContext context, int itemIndex, int direction, IAudioPlayer audioPlayer)
+		{
+			if (isModalActive)
+			{
+				modalOnYes = !modalOnYes;
+			}
+			else
+			{
+				gameState = context.GameState;
+				int count = (int)Difficulty.Count;
+				gameState.fixedDifficulty = (Difficulty)(((int)CurrentDifficulty + direction + count) % count);
+			}
+		}
+
+		public override bool SelectItemAt(int itemIndex, IReadOnlyContext context, Definitions definitions, IAudioPlayer audioPlayer, ILocalizationProvider loc, int playerIndex)
+		{
+			var gameState = context.GameState;
+			if (isModalActive)
+			{
+				isModalActive = false;
+				isModalDismissed = true;
+				var updateContext = context as UpdateContext;
+				if (modalOnYes && updateContext != null)
+				{
+					gameState.gameType = GameType.Story;
+					gameState.SetAsCurrentLevel(gameState.storyProgress.lastLevel, gameState.storyProgress.lastLevelTargetSpawn, updateContext);
+				}
+				return false;
+			}
+			switch (Items[itemIndex])
+			{
+				case "Resume":
+					gameMenu = null;
+					return false;
+				case "Moves list":
+					OpenHost(new MovesListMenu(base.gameMenu, this));
+					return false;
+				case "Characters":
+					var characterSelect = new CharacterSelectMenu(context, gameState, 1, (byte)playerInControl.playerIndex, gameState.gameType, base.gameMenu, false, null, playerInControl.unlockCollection);
+					characterSelect.SetCharacterLocal(0, new Unlocks.SelectedCharacter(gameState.GetPlayerIncludeInactive(playerInControl.playerIndex).Type), CharacterSelectMenu.SlotState.Selecting);
+					OpenHost(characterSelect);
+					return false;
+				case "Options":
+					OpenHost(new Options.OptionsMenu(base.gameMenu, new Position(-150, 190, 0), false));
+					return false;
+				case "Exit arena":
+					isModalActive = true;
+					isModalDismissed = false;
+					modalOnYes = false;
+					return true;
+				case "Difficulty":
+					return false;
+			}
+			return true;
+		}
+
+		public override bool CancelItemAt(int itemIndex, IReadOnlyContext context, Definitions definitions, IAudioPlayer audioPlayer, ILocalizationProvider loc, int playerIndex)
+		{
+			if (isModalActive)
+			{
+				isModalActive = false;
+				isModalDismissed = true;
+			}
+			else
+			{
+				gameMenu = null;
+			}
+			return false;
+		}
+	}
+
+	public class MovesListMenu : ListMenuHost
+	{
+		public MovesListMenu(GameMenu gameMenu, IGameMenuHost parent) : base(gameMenu, parent, new Position(-40, 150, 0), 210, 125)
+		{
+		}
+
+		protected override string TitleSymbol => "Moves list";
+
+		public override int GetCount(Definitions definitions) => PlayerButton.Use - PlayerButton.Punch + 1;
+
+		protected override string GetLabel(int itemIndex, Definitions definitions, Language language) => Text(definitions, (PlayerButton.Punch + itemIndex).ToString(), language);
+	}
+
+	public class AchievementsListMenu
+	{
+	}
+
+	public class WorldMapMenu
+	{
+	}
+
+	public class PopUpMenu
+	{
+		public string tutorialSymbol;
+	}
+}

@@ -1,4 +1,0 @@
-// Stand-in: the namespace Serialization.Context, which the game imports; its types stand in the files beside this one.
-namespace Serialization.Context
-{
-}

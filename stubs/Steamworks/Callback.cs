@@ -1,6 +1,0 @@
-namespace Steamworks
-{
-	public class Callback<T>
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace Steamworks
-{
-	public struct LobbyEnter_t
-	{
-	}
-}

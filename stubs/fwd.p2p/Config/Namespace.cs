@@ -1,4 +1,0 @@
-// Stand-in: the namespace fwd.p2p.Config, which the game imports; its types stand in the files beside this one.
-namespace fwd.p2p.Config
-{
-}

@@ -1,4 +1,0 @@
-// Stand-in: the namespace fwd.rollback, which the game imports; its types stand in the files beside this one.
-namespace fwd.rollback
-{
-}
