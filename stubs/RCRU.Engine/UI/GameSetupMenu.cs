@@ -70,7 +70,7 @@ namespace RCRU.Engine.UI
 			return IsArena && (itemIndex < FirstCpuItem || (canSelectCpuPlayer && !HasHuman(itemIndex - FirstCpuItem)));
 		}
 
-		protected override bool IsAdjustable(int itemIndex) => itemIndex != CharactersItem && itemIndex != ArenaItem;
+		protected override bool IsAdjustable(int itemIndex) => itemIndex != CharactersItem;
 
 		public override void Update(IReadOnlyContext context, Definitions definitions)
 		{
@@ -128,6 +128,10 @@ namespace RCRU.Engine.UI
 					{
 						ArenaState.teamIndices[i] = teams ? (byte)(i / 2) : i;
 					}
+					break;
+				case ArenaItem:
+					var arenas = ArenaSelectMenu.Arenas(context.Definitions);
+					gameState.lastArenaLevel = arenas[(arenas.IndexOf(ArenaLevel) + direction + arenas.Count) % arenas.Count];
 					break;
 				case 3:
 					int index = System.Array.IndexOf(TimeLimits, ArenaState.timeLimit);
