@@ -6,7 +6,7 @@ using Xunit;
 
 namespace RCRU.Tests
 {
-	[Collection("Working directory")]
+	[Collection("Game")]
 	public class ServerListTests
 	{
 		[Fact]

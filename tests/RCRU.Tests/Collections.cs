@@ -1,0 +1,11 @@
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RCRU.Tests
+{
+	[CollectionDefinition("Game")]
+	public class GameCollection
+	{
+	}
+}
