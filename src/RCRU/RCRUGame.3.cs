@@ -68,7 +68,7 @@ namespace RCRU
                         {
                             DrawableGameMenu dgm = op.pureLocalHost;
 
-                            if (dgm.host is GraphicsSettingsMenu g)
+                            if (dgm?.host is GraphicsSettingsMenu g)
                             {
                                 g.SetScreenDimensionsExternally(uiContext.localSettings.screenWidth, uiContext.localSettings.screenHeight);
                             }

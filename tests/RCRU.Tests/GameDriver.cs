@@ -19,9 +19,15 @@ namespace RCRU.Tests
 		public readonly RCRUGame game;
 		public bool exited;
 
-		public GameDriver(params string[] args)
+		public GameDriver(params string[] args) : this(true, args)
 		{
-			ClearLocalFiles();
+		}
+
+		/// <summary>clearLocalFiles false starts the game on the files an earlier game wrote, as a restart does.</summary>
+		public GameDriver(bool clearLocalFiles, params string[] args)
+		{
+			if (clearLocalFiles)
+				ClearLocalFiles();
 			game = new RCRUGame(args);
 			game.RunOneFrame();
 		}

@@ -536,7 +536,7 @@ namespace RCRU.Screens
 			lastHost = gameMenuHost.GetType().FullName;
 
 			// Timeout for alex to fidget around for boredom
-			if (localHost.playerIndex == -1)
+			if (localHost.playerIndex < 0)
 			{
 				// If no local player is selected
 				if (currentInput.IsMenuDown(lastInput) ||

@@ -15,6 +15,9 @@ namespace RCRU.Engine
 		public static int devModeKeyboardTarget;
 
 		private static InputBindings defaultBindings;
+		// Buttons a local menu read while the game (the caller that reports controller usage) got none: the game gets them
+		// only once they are let go, so leaving the menu is no new press in the game.
+		private static readonly uint[] heldByMenu = new uint[4];
 
 		// In a local menu the game gets no input: the menu reads it.
 		public static MultiInputState GetMultiInputState(LocalSettings localSettings, bool isInLocalMenu, ControllerUsage controllerUsage = null)
@@ -45,8 +48,10 @@ namespace RCRU.Engine
 				}
 				if (i == devModeKeyboardTarget && keyboard != null)
 					buttons |= keyboard.Read(GlobalInput.Input.keyboard);
+				if (controllerUsage != null)
+					heldByMenu[i] = isInLocalMenu ? buttons : heldByMenu[i] & buttons;
 				if (!isInLocalMenu)
-					state[i] = new InputState(buttons);
+					state[i] = new InputState(controllerUsage != null ? buttons & ~heldByMenu[i] : buttons);
 			}
 			if (controllerUsage != null)
 				controllerUsage.playerBits = connected;

@@ -103,7 +103,7 @@ namespace RCRU.Engine.UI
 					OpenHost(characterSelect);
 					return false;
 				case "Options":
-					OpenHost(new Options.OptionsMenu(base.gameMenu, new Position(-150, 190, 0), false));
+					OpenHost(new Options.OptionsMenu(base.gameMenu, new Position(-174, 190, 0), false));
 					return false;
 				case "Exit arena":
 					isModalActive = true;

@@ -1,5 +1,6 @@
 // Stand-in for the game engine's settings menus: audio volumes, and gameplay (language, typing speed, friendly fire) for this machine's settings or for the running game.
 using System;
+using System.Linq;
 using Common;
 using Pixel3D;
 using RCRU.Engine.Audio;
@@ -29,7 +30,7 @@ namespace RCRU.Engine.UI.Options
 
 		protected static T Cycle<T>(T value, int direction) where T : struct, Enum
 		{
-			var values = (T[])Enum.GetValues(typeof(T));
+			var values = ((T[])Enum.GetValues(typeof(T))).Distinct().ToArray();
 			int index = Array.IndexOf(values, value);
 			return values[((index < 0 ? 0 : index) + direction + values.Length) % values.Length];
 		}
