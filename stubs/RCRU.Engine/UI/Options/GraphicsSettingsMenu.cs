@@ -34,7 +34,9 @@ namespace RCRU.Engine.UI.Options
 			this.postProcess = postProcess;
 			choice = new Choice { isFullScreen = isFullScreen, retrosity = retrosity, displayDamage = displayDamage, vsync = vsync, screenWidth = screenWidth, screenHeight = screenHeight };
 			previous = choice;
-			for (ushort zoom = 1; zoom <= 6; zoom++)
+			// Whole zooms of the game's 360x224 that fit on the display.
+			var display = Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+			for (ushort zoom = 1; zoom == 1 || (360 * zoom <= display.Width && 224 * zoom <= display.Height); zoom++)
 			{
 				resolutions.Add(new[] { (ushort)(360 * zoom), (ushort)(224 * zoom) });
 			}
