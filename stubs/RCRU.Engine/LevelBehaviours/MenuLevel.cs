@@ -42,9 +42,13 @@ namespace RCRU.Engine.LevelBehaviours
 		public override void Update(UpdateContext context)
 		{
 			base.Update(context);
+			// No input in the first frame: the press that brought the game here is not for this menu.
 			if (gameMenu != null)
 			{
-				HandleMenuInput(context);
+				if (ticks > 1)
+				{
+					HandleMenuInput(context);
+				}
 				gameMenu.Update(context, context.Definitions);
 			}
 			if (!SupportsDropIns || gameState.networkedGame)

@@ -101,7 +101,7 @@ namespace RCRU.Engine.Levels
 
 		public static Character PickUnlockedCpuPlayer(IReadOnlyContext context, AnimationSet animationSet, Language language)
 		{
-			return new Character(CharacterType.Alex, 0, animationSet, null) { team = Team.Evil };
+			return new Character(Unlocks.SelectedCharacter.GetCharacterType(animationSet, CharacterType.Alex), 0, animationSet, null) { team = Team.Evil };
 		}
 	}
 }

@@ -12,6 +12,7 @@ namespace RCRU.Engine.LocalData
 	{
 		public static readonly string SavesDirectory = Path.Combine(AppContext.BaseDirectory, "Saves");
 		private const string Extension = ".sav";
+		// Names sort by age: a stamp, and "_2"... for more saves made in the same second.
 
 		[NonSerialized] public string filename;
 		public UnlockCollection unlocks = new UnlockCollection();
@@ -42,7 +43,7 @@ namespace RCRU.Engine.LocalData
 			save.filename = stamp + Extension;
 			for (int i = 2; File.Exists(Path.Combine(SavesDirectory, save.filename)); i++)
 			{
-				save.filename = stamp + "-" + i + Extension;
+				save.filename = stamp + "_" + i + Extension;
 			}
 			save.selectedCharacters[0] = new SelectedCharacter(CharacterType.Alex);
 			save.storyProgress.lastLevel = definitions?.levels[Definitions.FirstStoryLevelName];
@@ -107,17 +108,14 @@ namespace RCRU.Engine.LocalData
 			SaveGame save = localSettings.currentSave;
 			save.storyProgress = state.storyProgress;
 			save.unlocks = state.unlocks;
-			int index = 0;
-			foreach (var player in state.GetAllPlayers(false))
+			for (int i = 0; i < save.selectedCharacters.Length; i++)
 			{
-				if (index < save.selectedCharacters.Length)
-				{
-					save.selectedCharacters[index++] = new SelectedCharacter(player.Type, (byte)player.skinIndex);
-				}
+				var player = state.GetPlayerIncludeInactive(i);
+				save.selectedCharacters[i] = player == null ? default(SelectedCharacter) : new SelectedCharacter(player.Type, player.skinIndex);
 			}
 			var level = state.currentLevel ?? state.storyProgress.lastLevel;
 			string levelName = definitions.GetLevelName(level);
-			if (levelName != null && !levelName.StartsWith("uilevels"))
+			if (levelName != null && !levelName.StartsWith("uilevels") && !level.IsDefinedAsAnArena)
 			{
 				state.storyProgress.lastLevel = level;
 				save.lastLevelBehaviour = LevelSymbol(levelName);

@@ -33,6 +33,10 @@ namespace RCRU.Engine.UI
 			gameState = context.GameState;
 			gameType = gameState.gameType;
 			language = context.Language;
+			for (int i = 0; i < 4; i++)
+			{
+				cpuPlayers[i] = gameState.arenaState.GetCpuPlayer(gameState, i);
+			}
 			warningModal.host = new WarningModal(warningModal);
 		}
 
@@ -67,7 +71,7 @@ namespace RCRU.Engine.UI
 			{
 				return true;
 			}
-			return IsArena && (itemIndex < FirstCpuItem || (canSelectCpuPlayer && !HasHuman(itemIndex - FirstCpuItem)));
+			return IsArena && (itemIndex < FirstCpuItem || !HasHuman(itemIndex - FirstCpuItem));
 		}
 
 		protected override bool IsAdjustable(int itemIndex) => itemIndex != CharactersItem;

@@ -1,4 +1,4 @@
-// Stand-in for the game engine's UI: a player's pause menu (resume, moves, character, options, save, exit; in the arena the exit-arena question), and the other in-game menus screens look for.
+// Stand-in for the game engine's UI: a player's pause menu (resume, moves, character, options, save, exit to title with the game saved; in the arena the exit-arena question), and the other in-game menus screens look for.
 using Common;
 using Pixel3D;
 using RCRU.Engine.Controllers;
@@ -82,10 +82,10 @@ namespace RCRU.Engine.UI
 				isModalActive = false;
 				isModalDismissed = true;
 				var updateContext = context as UpdateContext;
+				// Yes leaves the arena for the game-setup room.
 				if (modalOnYes && updateContext != null)
 				{
-					gameState.gameType = GameType.Story;
-					gameState.SetAsCurrentLevel(gameState.storyProgress.lastLevel, gameState.storyProgress.lastLevelTargetSpawn, updateContext);
+					gameState.SetAsCurrentLevel(definitions.levels[Levels.Level.GameSetupPath], Symbols.DefaultSpawn, updateContext);
 				}
 				return false;
 			}
@@ -112,6 +112,9 @@ namespace RCRU.Engine.UI
 					return true;
 				case "Difficulty":
 					return false;
+				case "Exit to title":
+					LocalData.SaveGame.SaveLocally(context, gameState, definitions);
+					break;
 			}
 			return true;
 		}
