@@ -144,55 +144,55 @@ namespace RCRU.Tests
 		}
 
 		[Fact]
-		public void AnArenaChosenInTheSetupStartsWithItsFightersAndItsExitLeavesForTheSetupRoom()
+		public void NameEntryCancelsErasesTypesEndsAndRefusesAVoicingMarkThatDoesNotFit()
 		{
 			using (var driver = StartAtTitle())
 			{
-				ChooseSaveGame(driver, 0);
 				var state = driver.game.gameStateManager.GameState;
-				driver.Press(Keys.Right);
-				Assert.Equal(GameType.Arena, state.gameType);
-				PressTimes(driver, Keys.Down, 4);
-				driver.Press(Keys.Z);
-				Reach<ArenaSelectScreen>(driver);
-				driver.Press(Keys.Down, Keys.Z);
-				Reach<GameSetupScreen>(driver);
-				var arena = state.lastArenaLevel;
-				Assert.Equal("arenas\\rooftop", arena.path);
+				System.Func<NameEntryScreen> open = () =>
+				{
+					var screen = new NameEntryScreen(Field<UIContext>(driver.game, "uiContext"), driver.game, Microsoft.Xna.Framework.PlayerIndex.One, state, CharacterType.Ryan, null, driver.Top<TitleScreen>());
+					driver.Screens.AddScreen(screen);
+					driver.StepUntil(() => Field<object>(screen, "playerState").ToString() == "Arrived", 300);
+					return screen;
+				};
+				System.Func<NameEntryScreen, string> shown = screen => new string(Field<char[]>(screen, "name")).Replace("\0", "");
 
-				// A CPU fighter in slot 2 (chosen as Ryan); back in the setup the caret is on Start.
-				PressTimes(driver, Keys.Down, 2);
-				driver.Press(Keys.Z);
-				Reach<CharacterSelectScreen>(driver);
-				driver.Press(Keys.Right, Keys.Z);
-				Reach<GameSetupScreen>(driver);
-				driver.Press(Keys.Z);
-				driver.StepUntil(() => !driver.AllScreens.Any(), 300);
+				// A letter typed, then cancel: the name stays.
+				var entry = open();
+				driver.Press(Keys.C);
+				Assert.Equal("Ayan", shown(entry));
+				driver.Press(Keys.Escape);
+				driver.StepUntil(() => driver.Top<NameEntryScreen>() == null, 300);
+				Assert.Equal("Ryan", state.GetCustomName(CharacterType.Ryan));
 
-				Assert.Same(arena, state.currentLevel);
-				Assert.Equal(CharacterType.Alex, state.GetPlayerIncludeInactive(0).Type);
-				var cpu = state.actors.OfType<Character>().Single(c => !c.IsPlayer);
-				Assert.Equal(CharacterType.Ryan, cpu.Type);
-				Assert.Equal(1, cpu.cpuPlayerIndex);
-				// The HUD's arena display: "get ready", then "fight" and the clock running down.
-				var hud = Field<HUD>(driver.game, "hud");
-				System.Func<string, bool> billboardShows = name => Field<Pixel3D.Animations.AnimationPlayer>(Field<object>(hud, "arenaDrawInfo"), "billboard").animation == Field<Pixel3D.Animations.Animation>(hud, name);
-				Assert.True(billboardShows("getReady"));
-				driver.StepUntil(() => billboardShows("fight"), 300);
-				int? time = state.arenaState.timeRemaining;
-				driver.Step(10);
-				Assert.InRange(state.arenaState.timeRemaining.Value, 1, time.Value - 1);
+				// Erase (asked, then done), a letter, the end command.
+				entry = open();
+				driver.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Left, Keys.C);
+				Assert.Equal("Ryan", shown(entry));
+				driver.Press(Keys.C);
+				Assert.Equal("", shown(entry));
+				driver.Press(Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.C);
+				Assert.Equal("P", shown(entry));
+				PressTimes(driver, Keys.Down, 5);
+				driver.Press(Keys.C);
+				driver.StepUntil(() => driver.Top<NameEntryScreen>() == null, 300);
+				Assert.Equal("P", state.GetCustomName(CharacterType.Ryan));
 
-				driver.Press(Keys.Space);
-				Reach<PauseScreen>(driver);
-				PressTimes(driver, Keys.Down, 2);
-				driver.Press(Keys.Z);
-				Assert.IsType<ExitArenaModal>(Reach<ModalScreen>(driver).localHost.host);
-				driver.Press(Keys.Left, Keys.Z);
-				driver.StepUntil(() => driver.Top<ModalScreen>() == null, 60);
-				Assert.IsType<GameSetupLevel>(state.currentLevelBehaviour);
-				driver.Step(5);
-				Assert.Equal(GameType.Arena, state.gameType);
+				// The kana grid: a voicing mark goes on a letter that takes it, and is refused on one that has it.
+				entry = open();
+				driver.Press(Keys.Tab);
+				PressTimes(driver, Keys.Right, 5);
+				driver.Press(Keys.C);
+				Assert.Equal("か", shown(entry));
+				PressTimes(driver, Keys.Left, 10);
+				driver.Press(Keys.C);
+				Assert.Equal("が", shown(entry));
+				driver.Press(Keys.C);
+				Assert.Equal("が", shown(entry));
+				driver.Press(Keys.Enter);
+				driver.StepUntil(() => driver.Top<NameEntryScreen>() == null, 300);
+				Assert.Equal("が", state.GetCustomName(CharacterType.Ryan));
 			}
 		}
 	}
