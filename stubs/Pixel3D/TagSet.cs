@@ -21,10 +21,11 @@ namespace Pixel3D
 		public override string ToString() => string.Join(" ", tags);
 	}
 
-	// Finds a value by tags; a missing one is made by the given factory (and kept) or is default.
+	// Finds a value by tags; a missing one is made by the given factory (and kept) or is default. What each program happened to
+	// look up is not part of a game state that peers compare.
 	public class TagLookup<T>
 	{
-		private readonly Dictionary<TagSet, T> items = new Dictionary<TagSet, T>();
+		[NonSerialized] private readonly Dictionary<TagSet, T> items = new Dictionary<TagSet, T>();
 		private readonly Func<T> makeMissing;
 
 		public TagLookup(Func<T> makeMissing = null)

@@ -25,6 +25,11 @@ namespace Serialization
 		{
 			context.WriteRoot(value, typeof(T));
 		}
+
+		public static void Deserialize<T>(DeserializeContext context, BinaryReader br, ref T value)
+		{
+			value = (T)context.ReadRoot(value, typeof(T));
+		}
 	}
 
 	// Breadth first; objects of the definition table are written as their index, objects already written as a back reference;
@@ -162,6 +167,8 @@ namespace Serialization
 					Write(o, type); // boxed value
 					return;
 				}
+				if (o is Array array)
+					bw.Write(array.Length);
 				index = objects.Count;
 				visited.Add(o, index);
 				objects.Add(o);
@@ -176,7 +183,6 @@ namespace Serialization
 			if (o is Array array)
 			{
 				var elementType = type.GetElementType();
-				bw.Write(array.Length);
 				if (elementType.IsPrimitive)
 				{
 					var bytes = new byte[Buffer.ByteLength(array)];
@@ -187,7 +193,7 @@ namespace Serialization
 					foreach (var item in array)
 						Write(item, elementType);
 			}
-			else if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Dictionary<,>) || type.GetGenericTypeDefinition() == typeof(HashSet<>)))
+			else if (IsHashed(type))
 			{
 				// hashed collections: their contents in order, not their buckets (hash codes differ between processes)
 				var items = ((IEnumerable)o).Cast<object>().ToList();
@@ -197,6 +203,11 @@ namespace Serialization
 			}
 			else
 				WriteFields(o, type);
+		}
+
+		internal static bool IsHashed(Type type)
+		{
+			return type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Dictionary<,>) || type.GetGenericTypeDefinition() == typeof(HashSet<>));
 		}
 
 		static bool IsWalkable(Type type)

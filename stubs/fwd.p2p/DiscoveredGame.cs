@@ -15,6 +15,7 @@ namespace fwd.p2p
 		public bool IsFull { get; internal set; }
 		public bool CanJoin { get { return VersionMismatch == null && !IsFull; } }
 		internal double lastHeard;
+		internal uint instance;
 	}
 
 	public class Discovery

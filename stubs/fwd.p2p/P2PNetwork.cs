@@ -16,12 +16,15 @@ using RCRU.Engine;
 namespace fwd.p2p
 {
 	// One socket on the first free known port (or --port); LAN discovery asks loopback and the broadcast address on the known
-	// ports; a host accepts joining players (name and join data) and hands them to its RollbackDriver, which exchanges the
-	// frames; a peer silent for Timeout seconds is lost. Unacknowledged data goes again with every packet, so lost datagrams do no harm.
+	// ports and the game's standard ones (so an instance on a --port of its own still finds the games there), which an address
+	// without a port means too; a host accepts joining players (name and join data) and hands them to its RollbackDriver, which
+	// exchanges the frames; a peer silent for Timeout seconds is lost. Unacknowledged data goes again with every packet, so lost
+	// datagrams do no harm.
 	public class P2PNetwork
 	{
 		internal const byte DiscoverRequest = 1, DiscoverResponse = 2, Connect = 3, Accept = 4, Reject = 5, ClientInputs = 6, HostFrames = 7, Leave = 8, SnapshotChunk = 9, Punch = 10;
 		const double Timeout = 5, ConnectTimeout = 10;
+		static readonly int[] StandardPorts = { 7278, 7279 };
 
 		class Peer
 		{
@@ -37,7 +40,7 @@ namespace fwd.p2p
 		readonly DuplexNetworkLogHandler logHandler;
 		readonly BadNetworkSimulation badNetwork;
 		readonly Socket socket;
-		readonly uint magic;
+		readonly uint magic, instance;
 		readonly Random random = new Random();
 		readonly Stopwatch clock = Stopwatch.StartNew();
 		readonly MemoryStream packet = new MemoryStream();
@@ -74,6 +77,7 @@ namespace fwd.p2p
 			this.badNetwork = badNetwork;
 			magic = config.applicationName.Aggregate(2166136261u, (h, c) => (h ^ c) * 16777619u);
 			packetWriter = new BinaryWriter(packet);
+			instance = (uint)random.Next();
 			socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { EnableBroadcast = true, Blocking = false };
 			foreach (int port in config.knownPorts.Append(0))
 			{
@@ -106,11 +110,11 @@ namespace fwd.p2p
 			if (IPEndPoint.TryParse(text, out var endpoint) && endpoint.AddressFamily == AddressFamily.InterNetwork)
 			{
 				if (endpoint.Port == 0)
-					endpoint.Port = config.knownPorts[0];
+					endpoint.Port = StandardPorts[0];
 				return endpoint;
 			}
 			int colon = text.LastIndexOf(':');
-			int port = colon >= 0 ? int.Parse(text.Substring(colon + 1)) : config.knownPorts[0];
+			int port = colon >= 0 ? int.Parse(text.Substring(colon + 1)) : StandardPorts[0];
 			var address = Dns.GetHostAddresses(colon >= 0 ? text.Substring(0, colon) : text).First(a => a.AddressFamily == AddressFamily.InterNetwork);
 			return new IPEndPoint(address, port);
 		}
@@ -213,9 +217,10 @@ namespace fwd.p2p
 		{
 			ushort version = br.ReadUInt16();
 			var gameInfoData = RollbackDriver.ReadBytes(br);
-			var game = Discovery.Items.FirstOrDefault(g => g.EndPoint.Equals(from));
+			uint id = br.ReadUInt32();
+			var game = Discovery.Items.FirstOrDefault(g => g.instance == id); // one game heard on loopback and on the LAN
 			if (game == null)
-				Discovery.Items.Add(game = new DiscoveredGame { EndPoint = from });
+				Discovery.Items.Add(game = new DiscoveredGame { EndPoint = from, instance = id });
 			game.GameInfo = new GameInfo { Name = br.ReadString() };
 			game.applicationData = RollbackDriver.ReadBytes(br);
 			game.IsFull = br.ReadByte() >= 4;
@@ -356,7 +361,7 @@ namespace fwd.p2p
 				{
 					nextDiscoverySend = now + 1;
 					BeginPacket(DiscoverRequest);
-					foreach (int port in config.knownPorts)
+					foreach (int port in config.knownPorts.Union(StandardPorts))
 					{
 						if (port != LocalPort)
 							Send(new IPEndPoint(IPAddress.Loopback, port));
@@ -414,6 +419,7 @@ namespace fwd.p2p
 						var bw = BeginPacket(DiscoverResponse);
 						bw.Write(config.version);
 						RollbackDriver.WriteBytes(bw, config.gameInfoData);
+						bw.Write(instance);
 						bw.Write(GameInfo.Name ?? "");
 						RollbackDriver.WriteBytes(bw, driver.ApplicationData());
 						bw.Write((byte)driver.PlayerCount);

@@ -14,15 +14,14 @@ using Serialization.Context;
 namespace fwd.rollback
 {
 	// The host gathers every player's input for a frame, steps it and sends the whole frame to the clients, which step it too;
-	// players join and leave at a frame every peer agrees on. Every CheckInterval frames the peers compare their game state
-	// snapshots; where they differ, both sides hand them to IAcceptsDesyncDumps (once a peer).
+	// players join and leave at a frame every peer agrees on, and a joining client starts from the host's game state at its join
+	// frame. Every CheckInterval frames the peers compare their game state snapshots; where they differ, both sides hand them
+	// to IAcceptsDesyncDumps (once a peer).
 	public class RollbackDriver
 	{
 		public static readonly TimeSpan FrameTime = TimeSpan.FromTicks(166667);
-		const int InputDelay = 3, MaxAhead = 10, CheckInterval = 120, MaxFramesPerPacket = 60, KeepFrames = 600, ChunkSize = 1024;
+		const int InputDelay = 3, MaxAhead = 10, CheckInterval = 120, MaxFramesPerPacket = 60, KeepFrames = 600, ChunkSize = 1024, StateChunkSize = 8192;
 		static readonly int InputSize = System.Runtime.CompilerServices.Unsafe.SizeOf<InputState>();
-		static object tableDefinitions;
-		static DefinitionObjectTable definitionTable;
 
 		class PlayerEvent
 		{
@@ -34,8 +33,8 @@ namespace fwd.rollback
 
 		class Remote
 		{
-			public int frameAck, eventAck, inputUpTo, checkedFrame = -1, desyncFrame = -1, received;
-			public byte[] lastGood, localSnapshot, remoteSnapshot;
+			public int frameAck, eventAck, inputUpTo, checkedFrame = -1, desyncFrame = -1, received, joinFrame, stateAck;
+			public byte[] lastGood, localSnapshot, remoteSnapshot, joinState;
 			public HashSet<int> chunks;
 		}
 
@@ -46,8 +45,8 @@ namespace fwd.rollback
 
 		int localPlayer = -1;
 		bool isHost;
-		int simFrame, inputFrame, startFrame, receivedUpTo, inputAck, lastEventSeq = -1, hashFrame = -1, dumpedFrame = -1, nextChunkSend;
-		byte[] hash;
+		int simFrame, inputFrame, startFrame, receivedUpTo, inputAck, lastEventSeq = -1, hashFrame = -1, dumpedFrame = -1, nextChunkSend, joinStateReceived = -1;
+		byte[] hash, joinState;
 		TimeSpan accumulated;
 		readonly bool[] active = new bool[4];
 		readonly string[] names = new string[4];
@@ -92,7 +91,7 @@ namespace fwd.rollback
 		{
 			ApplyEvents(simFrame);
 			if (!isHost)
-				return frames.ContainsKey(simFrame);
+				return joinStateReceived < 0 && frames.ContainsKey(simFrame);
 			for (int p = 0; p < 4; p++)
 				if (active[p] && !inputs[p].ContainsKey(simFrame))
 					return false;
@@ -110,6 +109,8 @@ namespace fwd.rollback
 					if (active[p])
 						frame[p] = inputs[p][f];
 				frames[f] = frame;
+				foreach (var remote in remotes.Where(r => r != null && r.joinFrame == f && r.joinState == null))
+					remote.joinState = WriteJoinState();
 			}
 			else
 				frame = frames[f];
@@ -128,6 +129,7 @@ namespace fwd.rollback
 		{
 			isHost = true;
 			ScheduleJoin(0, playerName, playerData);
+			remotes[0] = null; // the host is no remote of its own
 			Begin(0, 0);
 		}
 
@@ -145,7 +147,7 @@ namespace fwd.rollback
 			names[player] = playerName ?? "";
 			joinData[player] = playerData;
 			events.Add(new PlayerEvent { seq = events.Count, frame = inputFrame, player = player, join = true, name = names[player], data = playerData });
-			remotes[player] = new Remote { frameAck = inputFrame - 1, eventAck = events.Count, inputUpTo = inputFrame - 1 };
+			remotes[player] = new Remote { frameAck = inputFrame - 1, eventAck = events.Count, inputUpTo = inputFrame - 1, joinFrame = inputFrame };
 		}
 
 		internal void ScheduleLeave(int player)
@@ -169,6 +171,8 @@ namespace fwd.rollback
 				if (!isHost)
 					names[e.player] = e.join ? e.name : null;
 				inputs[e.player].Keys.Where(f => f < frame || !e.join).ToList().ForEach(f => inputs[e.player].Remove(f));
+				if (!isHost && e.frame <= startFrame)
+					continue; // the host's state at our join frame has it already
 				if (e.join)
 					AddPlayer(e.player, e.data);
 				else
@@ -232,6 +236,38 @@ namespace fwd.rollback
 				AddPlayer(p, joinData[p]);
 			}
 			Begin(player, frame);
+			joinStateReceived = 0;
+		}
+
+		// host: the state a joining client starts from (before its join frame is stepped), with the input of the frame before
+		byte[] WriteJoinState()
+		{
+			var stream = new MemoryStream();
+			var bw = new BinaryWriter(stream);
+			frames.TryGetValue(simFrame - 1, out var last);
+			for (int p = 0; p < 4; p++)
+				WriteInput(bw, last[p]);
+			bw.Write(Snapshot() ?? new byte[0]);
+			return stream.ToArray();
+		}
+
+		// client: take the host's state as ours
+		void ReadJoinState()
+		{
+			var br = new BinaryReader(new MemoryStream(joinState));
+			var last = default(MultiInputState);
+			for (int p = 0; p < 4; p++)
+				last[p] = ReadInput(br);
+			gameStateManager.lastInput = last;
+			if (br.BaseStream.Position < joinState.Length)
+			{
+				var state = gameStateManager.GameState;
+				Field.Deserialize(new DeserializeContext(br, gameStateManager.definitionTable), br, ref state);
+				gameStateManager.ReplaceGameState(state);
+			}
+			joinState = null;
+			joinStateReceived = -1;
+			network.Log("Took the host's game state at frame " + simFrame);
 		}
 
 		#endregion
@@ -251,6 +287,7 @@ namespace fwd.rollback
 			bw.Write(hashFrame);
 			if (hashFrame >= 0)
 				bw.Write(hash);
+			bw.Write(joinStateReceived < 0 ? int.MaxValue : joinStateReceived);
 		}
 
 		internal void ReceiveClientInputs(BinaryReader br, int player)
@@ -272,6 +309,7 @@ namespace fwd.rollback
 			int frame = br.ReadInt32();
 			if (frame >= 0)
 				CompareState(remote, frame, br.ReadBytes(16));
+			remote.stateAck = Math.Max(remote.stateAck, br.ReadInt32());
 		}
 
 		// host -> client: the frames and player events it has not acknowledged, and whether its state differed
@@ -300,6 +338,14 @@ namespace fwd.rollback
 				}
 			}
 			bw.Write(remote.desyncFrame);
+			// the join state, a chunk a packet until the client has it all
+			bool sending = remote.joinState != null && remote.stateAck < remote.joinState.Length;
+			bw.Write(sending ? remote.joinState.Length : -1);
+			if (sending)
+			{
+				bw.Write(remote.stateAck);
+				WriteBytes(bw, remote.joinState.Skip(remote.stateAck).Take(StateChunkSize).ToArray());
+			}
 		}
 
 		internal void ReceiveHostFrames(BinaryReader br)
@@ -333,6 +379,18 @@ namespace fwd.rollback
 			int desyncFrame = br.ReadInt32();
 			if (desyncFrame >= 0)
 				SendSnapshot(desyncFrame);
+			int stateLength = br.ReadInt32();
+			if (stateLength < 0)
+				return;
+			int offset = br.ReadInt32();
+			var chunk = ReadBytes(br);
+			if (joinStateReceived != offset || offset + chunk.Length > stateLength)
+				return;
+			joinState = joinState ?? new byte[stateLength];
+			chunk.CopyTo(joinState, offset);
+			joinStateReceived += chunk.Length;
+			if (joinStateReceived == stateLength)
+				ReadJoinState();
 		}
 
 		static void WriteInput(BinaryWriter bw, InputState input)
@@ -362,31 +420,29 @@ namespace fwd.rollback
 
 		#region Desync
 
-		void CheckState(int frame)
+		byte[] Snapshot()
 		{
-			byte[] snapshot;
 			try
 			{
 				var state = gameStateManager.GameState;
-				if (tableDefinitions != state.definitions)
-				{
-					var definitions = state.definitions;
-					var context = new SerializeContext(new BinaryWriter(Stream.Null));
-					Field.Serialize(context, null, ref definitions);
-					definitionTable = context.GetAsDefinitionObjectTable();
-					tableDefinitions = definitions;
-				}
 				var stream = new MemoryStream();
 				var writer = new BinaryWriter(stream);
-				Field.Serialize(new SerializeContext(writer, false, definitionTable), writer, ref state);
-				snapshot = stream.ToArray();
+				Field.Serialize(new SerializeContext(writer, false, gameStateManager.definitionTable), writer, ref state);
+				return stream.ToArray();
 			}
 			catch (Exception e)
 			{
 				network.Log("State snapshots disabled: " + e.Message);
 				snapshotsFailed = true;
-				return;
+				return null;
 			}
+		}
+
+		void CheckState(int frame)
+		{
+			var snapshot = Snapshot();
+			if (snapshot == null)
+				return;
 			snapshots[frame] = snapshot;
 			snapshots.Remove(frame - 8 * CheckInterval);
 			hashFrame = frame;

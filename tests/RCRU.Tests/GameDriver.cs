@@ -18,6 +18,8 @@ namespace RCRU.Tests
 
 		public readonly RCRUGame game;
 		public bool exited;
+		/// <summary>Runs after each game frame (a second network instance stepped beside the game, say).</summary>
+		public Action AfterEachFrame;
 
 		public GameDriver(params string[] args)
 		{
@@ -49,6 +51,7 @@ namespace RCRU.Tests
 				var platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 				platform.GetType().GetProperty("IsActive").SetValue(platform, true);
 				game.Tick();
+				AfterEachFrame?.Invoke();
 				// Game.Exit asks the platform to end its run loop, which these ticks stand in for.
 				exited = (int)platform.GetType().GetField("_isExiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(platform) > 0;
 			}

@@ -27,7 +27,7 @@ namespace RCRU.Engine
 		public readonly SmoothingManager smoothingManager = new SmoothingManager();
 		public bool smoothingEnabled = true;
 		public event Action OnGameStateChange;
-		private MultiInputState lastInput;
+		public MultiInputState lastInput;
 
 		public GameStateManager(SaveGame save, Definitions definitions, Serialization.Context.DefinitionObjectTable definitionTable, Camera camera, LocalSettings localSettings, AchievementTracker achievementTracker)
 		{
@@ -51,14 +51,10 @@ namespace RCRU.Engine
 
 		public RCRUGameState GameState { get; private set; }
 
-		public static void SerializeDefinitionFields<TContext>(TContext context, BinaryWriter writer, Definitions definitions)
+		// the definitions' objects become the table that game states refer to by index (so both peers of a network game agree)
+		public static void SerializeDefinitionFields<TContext>(TContext context, BinaryWriter writer, Definitions definitions) where TContext : Serialization.SerializeContext
 		{
-			foreach (var level in definitions.levels)
-			{
-				writer.Write(level.Key);
-				writer.Write(level.Value.IsDefinedAsAnArena);
-			}
-			writer.Write((int)CharacterType.End);
+			Serialization.Field.Serialize(context, writer, ref definitions);
 		}
 
 		public void Update(MultiInputState input, bool firstTimeSimulated)

@@ -12,10 +12,11 @@ namespace RCRU.Engine.UI
 
 		public bool drawAllCarets;
 
-		private readonly List<KeyValuePair<int, Rectangle>> hitZones = new List<KeyValuePair<int, Rectangle>>();
-		private Point mouse, lastMouse;
-		private bool mouseKnown, lastMouseDown;
-		private int ticks;
+		// drawing and the local mouse: not part of a game state peers compare
+		[System.NonSerialized] private readonly List<KeyValuePair<int, Rectangle>> hitZones = new List<KeyValuePair<int, Rectangle>>();
+		[System.NonSerialized] private Point mouse, lastMouse;
+		[System.NonSerialized] private bool mouseKnown, lastMouseDown;
+		[System.NonSerialized] private int ticks;
 
 		public void Draw(CustomDrawContext drawContext, bool drawHost = true, bool drawMenu = true, bool drawFooter = true)
 		{

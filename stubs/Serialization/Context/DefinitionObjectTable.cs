@@ -6,11 +6,13 @@ namespace Serialization.Context
 	public class DefinitionObjectTable
 	{
 		readonly Dictionary<object, int> indices = new Dictionary<object, int>(ReferenceEqualityComparer.Instance);
+		internal readonly List<object> objects = new List<object>();
 
 		public DefinitionObjectTable(IEnumerable<object> objects)
 		{
 			foreach (var o in objects)
-				indices.TryAdd(o, indices.Count);
+				if (indices.TryAdd(o, indices.Count))
+					this.objects.Add(o);
 		}
 
 		public bool TryGetIndex(object o, out int index)
