@@ -35,18 +35,7 @@ namespace RCRU.Engine.Controllers
 			this.unlockCollection = unlockCollection;
 		}
 
-		public byte Level
-		{
-			get
-			{
-				byte level = 1;
-				while (level < RPG.MaxLevel && xp >= RPG.GetXpForLevel(level + 1))
-				{
-					level++;
-				}
-				return level;
-			}
-		}
+		public byte Level => RPG.GetLevelForXp(xp);
 
 		public int TotalInventorySlots
 		{

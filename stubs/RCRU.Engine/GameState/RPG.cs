@@ -26,5 +26,15 @@ namespace RCRU.Engine
 		{
 			return level <= 1 ? 0 : 50 * (level - 1) * level;
 		}
+
+		public static byte GetLevelForXp(int xp)
+		{
+			byte level = 1;
+			while (level < MaxLevel && xp >= GetXpForLevel(level + 1))
+			{
+				level++;
+			}
+			return level;
+		}
 	}
 }

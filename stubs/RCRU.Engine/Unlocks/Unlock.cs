@@ -17,17 +17,6 @@ namespace RCRU.Engine.Unlocks
 			this.characterType = characterType;
 		}
 
-		public byte Level
-		{
-			get
-			{
-				byte level = 1;
-				while (level < RPG.MaxLevel && xp >= RPG.GetXpForLevel(level + 1))
-				{
-					level++;
-				}
-				return level;
-			}
-		}
+		public byte Level => RPG.GetLevelForXp(xp);
 	}
 }
