@@ -30,7 +30,7 @@ namespace Common
 		public static class SignalChar
 		{
 			public const char Home = (char)14, ArrowLeft = (char)15, ArrowUp = (char)16, ArrowRight = (char)17, ArrowDown = (char)18;
-			public const char End = (char)19, PageUp = (char)20, PageDown = (char)21, Insert = (char)22, Delete = (char)127;
+			public const char End = (char)19, PageUp = (char)20, PageDown = (char)21, Insert = (char)22, Delete = (char)24;
 		}
 
 		public static class Input

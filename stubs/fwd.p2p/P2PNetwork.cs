@@ -23,7 +23,7 @@ namespace fwd.p2p
 	public class P2PNetwork
 	{
 		internal const byte DiscoverRequest = 1, DiscoverResponse = 2, Connect = 3, Accept = 4, Reject = 5, ClientInputs = 6, HostFrames = 7, Leave = 8, SnapshotChunk = 9, Punch = 10;
-		const double Timeout = 5, ConnectTimeout = 10;
+		const double Timeout = 5, ConnectTimeout = 20;
 		static readonly int[] StandardPorts = { 7278, 7279 };
 
 		class Peer

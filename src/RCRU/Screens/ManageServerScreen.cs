@@ -244,6 +244,7 @@ namespace RCRU.Screens
                             this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavPositiveSound);
                             this.serverLine = ServerLine.Host;
                             this.dashIndex = 0;
+                            this.ShowMessage(Symbols.ServerHostInstruction);
                             break;
                         case ServerLine.Host:
                             var hostStr = new string(this.host).Replace("\0", string.Empty).Replace(" ", "");

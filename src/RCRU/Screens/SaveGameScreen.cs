@@ -623,6 +623,7 @@ namespace RCRU.Screens
             } 
              
             itemPosition.Y -= 15;
+            position.Y -= 15;
              
             return position;
         }

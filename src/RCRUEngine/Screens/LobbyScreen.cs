@@ -369,6 +369,7 @@ namespace RCRU.Screens
 					throw new ArgumentException();
 			}
 			itemPosition.Y -= 15;
+			drawPosition.Y -= 15;
 
 			return drawPosition;
 		}

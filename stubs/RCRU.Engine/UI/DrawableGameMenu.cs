@@ -72,7 +72,7 @@ namespace RCRU.Engine.UI
 			}
 			if (drawFooter && perPage > 0 && count > perPage)
 			{
-				string page = (pageStart / perPage + 1) + "/" + ((count + perPage - 1) / perPage);
+				string page = (caretIndex / perPage + 1) + "/" + ((count + perPage - 1) / perPage);
 				var bounds = new Rectangle(origin.X, -origin.Y + h.Height - font.LineSpacing - 2, h.Width - 6, font.LineSpacing);
 				drawContext.DrawAlignedString(font, page, bounds, CustomDrawContext.Alignment.Right, NESColors.Silver);
 			}
