@@ -39,6 +39,8 @@ namespace RCRU.Screens
 		protected override void DrawScreen(DrawableGameMenu gameMenu)
 		{
 			Draw(blankScreen.CurrentFrame, Position.Zero);
+			if (gameMenu != null && gameMenu.host == menu)
+				gameMenu.Draw(DrawContext, !IsExiting);
 			base.DrawScreen(gameMenu);
 		}
 	}

@@ -1,4 +1,5 @@
-// Stand-in for the game engine's UI: a player's pause menu (resume, moves, character, options, save, exit to title with the game saved; in the arena the exit-arena question), and the other in-game menus screens look for.
+// Stand-in for the game engine's UI: a player's pause menu (resume, moves, character, options, save, exit to title with the game saved, world map; in the arena the exit-arena question), and the other in-game menus screens look for.
+using System.Collections.Generic;
 using Common;
 using Pixel3D;
 using RCRU.Engine.Controllers;
@@ -7,7 +8,7 @@ namespace RCRU.Engine.UI
 {
 	public class PauseMenu : ListMenuHost
 	{
-		private static readonly string[] StoryItems = { "Resume", "Moves list", "Characters", "Options", "Difficulty", "Save", "Exit to title" };
+		private static readonly string[] StoryItems = { "Resume", "Moves list", "Characters", "Options", "Difficulty", "Save", "Exit to title", "World map" };
 		private static readonly string[] ArenaItems = { "Resume", "Moves list", "Exit arena", "Exit to title" };
 		private const int ExitArenaItem = 2;
 
@@ -19,7 +20,7 @@ namespace RCRU.Engine.UI
 		private RCRUGameState gameState;
 
 		public PauseMenu(PlayerController playerInControl, bool isPlayingInArena)
-			: base(new DrawableGameMenu(), null, new Position(-40, 150, 0), 210, 125)
+			: base(new DrawableGameMenu(), null, new Position(-40, 150, 0), 210, 138)
 		{
 			this.playerInControl = playerInControl;
 			this.isPlayingInArena = isPlayingInArena;
@@ -110,6 +111,9 @@ namespace RCRU.Engine.UI
 					isModalDismissed = false;
 					modalOnYes = false;
 					return true;
+				case "World map":
+					OpenHost(new WorldMapMenu(base.gameMenu, this, gameState));
+					return false;
 				case "Difficulty":
 					return false;
 				case "Exit to title":
@@ -151,8 +155,33 @@ namespace RCRU.Engine.UI
 	{
 	}
 
-	public class WorldMapMenu
+	// The story's levels, the one being played marked.
+	public class WorldMapMenu : ListMenuHost
 	{
+		private readonly List<Levels.Level> levels = new List<Levels.Level>();
+		private readonly Levels.Level current;
+
+		public WorldMapMenu(GameMenu gameMenu, IGameMenuHost parent, RCRUGameState gameState) : base(gameMenu, parent, new Position(-40, 150, 0), 210, 125)
+		{
+			current = gameState.currentLevel;
+			foreach (Levels.Level level in gameState.definitions.levels.Values)
+			{
+				if (level.path.StartsWith("levels\\") && level != gameState.definitions.VeryBoringLevel)
+				{
+					levels.Add(level);
+				}
+			}
+		}
+
+		protected override string TitleSymbol => "World map";
+
+		public override int GetCount(Definitions definitions) => levels.Count;
+
+		protected override string GetLabel(int itemIndex, Definitions definitions, Language language) => Text(definitions, levels[itemIndex].path.Substring(levels[itemIndex].path.IndexOf('\\') + 1), language);
+
+		protected override string GetValue(int itemIndex, Definitions definitions, Language language) => levels[itemIndex] == current ? Text(definitions, "You are here", language) : null;
+
+		protected override bool IsAdjustable(int itemIndex) => false;
 	}
 
 	public class PopUpMenu
