@@ -49,11 +49,12 @@ namespace Steamworks
 		}
 	}
 
-	// Holds the handler of a Steam callback; without Steam nothing ever calls it.
+	// Holds the handler of a Steam callback, which SteamAPI.RunCallbacks calls.
 	public class Callback<T>
 	{
 		public delegate void DispatchDelegate(T param);
 
+		private static readonly System.Collections.Generic.List<Callback<T>> registered = new System.Collections.Generic.List<Callback<T>>();
 		private readonly DispatchDelegate func;
 
 		private Callback(DispatchDelegate func)
@@ -61,10 +62,21 @@ namespace Steamworks
 			this.func = func;
 		}
 
-		public static Callback<T> Create(DispatchDelegate func) => new Callback<T>(func);
+		public static Callback<T> Create(DispatchDelegate func)
+		{
+			var callback = new Callback<T>(func);
+			registered.Add(callback);
+			return callback;
+		}
+
+		internal static void Dispatch(T param)
+		{
+			foreach (var callback in registered.ToArray())
+				callback.func(param);
+		}
 	}
 
-	// Waits for the answer to one Steam call; without Steam no call is ever valid, so none is pending.
+	// Waits for the answer to one Steam call, which SteamAPI.RunCallbacks hands over; without Steam no call is ever valid.
 	public class CallResult<T>
 	{
 		public delegate void APIDispatchDelegate(T param, bool bIOFailure);
@@ -81,13 +93,23 @@ namespace Steamworks
 
 		public void Set(SteamAPICall_t hAPICall)
 		{
+			Cancel();
 			call = hAPICall;
+			if (IsActive())
+			{
+				SteamAPI.waiting[call.m_SteamAPICall] = answer =>
+				{
+					call = SteamAPICall_t.Invalid;
+					func((T)answer, false);
+				};
+			}
 		}
 
 		public bool IsActive() => call.m_SteamAPICall != SteamAPICall_t.Invalid.m_SteamAPICall;
 
 		public void Cancel()
 		{
+			SteamAPI.waiting.Remove(call.m_SteamAPICall);
 			call = SteamAPICall_t.Invalid;
 		}
 	}
@@ -127,6 +149,16 @@ namespace Steamworks
 		public byte m_bKickedDueToDisconnect;
 	}
 
+	public struct LobbyMatchList_t
+	{
+		public uint m_nLobbiesMatching;
+	}
+
+	public struct FriendGameInfo_t
+	{
+		public CSteamID m_steamIDLobby;
+	}
+
 	public enum EResult
 	{
 		k_EResultOK = 1,
@@ -142,16 +174,30 @@ namespace Steamworks
 	[System.Flags]
 	public enum EChatMemberStateChange
 	{
+		k_EChatMemberStateChangeEntered = 0x0001,
 		k_EChatMemberStateChangeLeft = 0x0002,
 	}
 
 	public enum EChatRoomEnterResponse
 	{
 		k_EChatRoomEnterResponseSuccess = 1,
+		k_EChatRoomEnterResponseDoesntExist = 2,
 	}
 
 	public enum EChatEntryType
 	{
 		k_EChatEntryTypeChatMsg = 1,
+	}
+
+	public enum ELobbyComparison
+	{
+		k_ELobbyComparisonNotEqual = -1,
+		k_ELobbyComparisonEqual = 0,
+	}
+
+	[System.Flags]
+	public enum EFriendFlags
+	{
+		k_EFriendFlagImmediate = 0x04,
 	}
 }

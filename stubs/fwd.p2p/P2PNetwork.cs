@@ -260,8 +260,8 @@ namespace fwd.p2p
 
 		public void RequestExternalEndpoint()
 		{
-			// only this machine and its LAN are reachable: there is no outside service to ask
-			OnExternalEndpointDiscovered?.Invoke(null);
+			// only this machine and its LAN are reachable, with no NAT between: the outside sees this socket as it is
+			OnExternalEndpointDiscovered?.Invoke(new IPEndPoint(IPAddress.Loopback, LocalPort));
 		}
 
 		public IPEndPoint GetInternalEndpoint()
@@ -479,6 +479,8 @@ namespace fwd.p2p
 			ulong user = br.ReadUInt64();
 			int token = br.ReadInt32();
 			uint clientNonce = br.ReadUInt32();
+			if (peer == null && peers.Any(p => p.nonce == clientNonce))
+				return; // the same joiner through another of our addresses (a lobby hands over several)
 			if (peer != null && peer.nonce == clientNonce)
 			{
 				SendBytes(peer.accept, peer.accept.Length, from); // our accept was lost

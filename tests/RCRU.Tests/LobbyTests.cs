@@ -23,7 +23,7 @@ namespace RCRU.Tests
 	public class LobbyTests
 	{
 		/// <summary>A second RCRU on this machine as the network sees it: the network replacement stepping a game state of its own.</summary>
-		sealed class Peer : IAcceptsDesyncDumps, IDisposable
+		internal sealed class Peer : IAcceptsDesyncDumps, IDisposable
 		{
 			public readonly P2PNetwork network;
 			public readonly GameStateManager manager;
@@ -40,10 +40,11 @@ namespace RCRU.Tests
 
 			public static byte[] JoinData => new PlayerJoinData { unlockCollection = new UnlockCollection(), selectedCharacter = new SelectedCharacter(CharacterType.Ryan, 0) }.SerializePJD();
 
-			public void Host()
+			/// <summary>Hosts a LAN game, or with a lobby user's id a game joined through its lobby.</summary>
+			public void Host(ulong lobbyUser = 0)
 			{
 				manager.LocalSetAsCurrentLevel(manager.definitions.levels[Level.GameSetupPath], Symbols.DefaultSpawn);
-				network.StartGame(driver, "Peer", JoinData, "Peer's game", false, false, 0);
+				network.StartGame(driver, "Peer", JoinData, "Peer's game", lobbyUser != 0, lobbyUser != 0, lobbyUser);
 			}
 
 			public void Step()
@@ -61,7 +62,7 @@ namespace RCRU.Tests
 
 		static int SetupMenuItem(GameStateManager manager) => ((MenuLevel)manager.GameState.currentLevelBehaviour).gameMenu.itemIndex;
 
-		static void PressUntil(GameDriver driver, Keys key, Func<bool> condition, int tries = 60)
+		internal static void PressUntil(GameDriver driver, Keys key, Func<bool> condition, int tries = 60)
 		{
 			for (int i = 0; i < tries && !condition(); i++)
 				driver.Press(key);
@@ -69,7 +70,7 @@ namespace RCRU.Tests
 		}
 
 		// a key skips each bumper and the title's intro (Up does nothing on the title itself)
-		static void SkipToTitle(GameDriver driver)
+		internal static void SkipToTitle(GameDriver driver)
 		{
 			var state = typeof(TitleScreen).GetField("titleState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 			driver.StepUntil(() => driver.Screens != null && driver.Top<LicensorScreen>() != null);
@@ -77,7 +78,7 @@ namespace RCRU.Tests
 			driver.Step(10);
 		}
 
-		static void EnterLobby(GameDriver driver, bool atTitle = false)
+		internal static void EnterLobby(GameDriver driver, bool atTitle = false)
 		{
 			if (!atTitle)
 				SkipToTitle(driver);
@@ -189,7 +190,7 @@ namespace RCRU.Tests
 			}
 		}
 
-		static string PanicMessage(GameDriver driver)
+		internal static string PanicMessage(GameDriver driver)
 		{
 			driver.StepUntil(() => driver.Top<NetworkPanicScreen>() != null, 300);
 			driver.Step(5);

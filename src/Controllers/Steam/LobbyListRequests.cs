@@ -1,6 +1,10 @@
-// The game's Steam and Galaxy lobby searches. No platform is ever signed in here, so each search ends as soon as it starts, with no lobbies.
+// The game's Steam and Galaxy lobby searches: each asks its platform for the RCRU lobbies (those with a network version) and keeps
+// one SteamGalaxyLobbyInfo a lobby, marked wrong when its version or definitions differ from this game's.
+using System;
 using System.Collections.Generic;
 using Common;
+using RCRU.Engine;
+using Steamworks;
 
 namespace RCRU
 {
@@ -16,17 +20,33 @@ namespace RCRU
 			this.definitionHashString = definitionHashString;
 		}
 
-		public bool Working { get; private set; }
+		public bool Working { get; protected set; }
 
 		public ReadOnlyList<SteamGalaxyLobbyInfo> Results => new ReadOnlyList<SteamGalaxyLobbyInfo>(results);
 
 		public void Start()
 		{
 			results.Clear();
-			Working = false;
+			Working = true;
+			Request();
 		}
 
-		public void Dispose()
+		protected abstract void Request();
+
+		protected void Add(ulong id, bool steam, Func<string, string> lobbyData)
+		{
+			string data = lobbyData("data");
+			results.Add(new SteamGalaxyLobbyInfo
+			{
+				id = id,
+				steam = steam,
+				name = lobbyData("name"),
+				wrongVersion = lobbyData("netver") != versionString || lobbyData("defhash") != definitionHashString,
+				discoveryData = new DiscoveryData(string.IsNullOrEmpty(data) ? null : Convert.FromBase64String(data)),
+			});
+		}
+
+		public virtual void Dispose()
 		{
 			results.Clear();
 			Working = false;
@@ -35,8 +55,34 @@ namespace RCRU
 
 	internal class SteamPublicLobbyListRequest : LobbyListRequest
 	{
+		private CallResult<LobbyMatchList_t> lobbyList;
+
 		public SteamPublicLobbyListRequest(string versionString, string definitionHashString) : base(versionString, definitionHashString)
 		{
+		}
+
+		protected override void Request()
+		{
+			lobbyList = lobbyList ?? CallResult<LobbyMatchList_t>.Create(OnLobbyList);
+			SteamMatchmaking.AddRequestLobbyListStringFilter("netver", "", ELobbyComparison.k_ELobbyComparisonNotEqual);
+			lobbyList.Set(SteamMatchmaking.RequestLobbyList());
+			Working = lobbyList.IsActive();
+		}
+
+		private void OnLobbyList(LobbyMatchList_t list, bool ioFailure)
+		{
+			for (int i = 0; i < list.m_nLobbiesMatching && !ioFailure; i++)
+			{
+				CSteamID lobby = SteamMatchmaking.GetLobbyByIndex(i);
+				Add(lobby.m_SteamID, true, key => SteamMatchmaking.GetLobbyData(lobby, key));
+			}
+			Working = false;
+		}
+
+		public override void Dispose()
+		{
+			lobbyList?.Cancel();
+			base.Dispose();
 		}
 	}
 
@@ -45,12 +91,32 @@ namespace RCRU
 		public SteamFriendLobbyListRequest(string versionString, string definitionHashString) : base(versionString, definitionHashString)
 		{
 		}
+
+		protected override void Request()
+		{
+			var seen = new HashSet<CSteamID>();
+			for (int i = 0; i < SteamFriends.GetFriendCount(EFriendFlags.k_EFriendFlagImmediate); i++)
+			{
+				FriendGameInfo_t game;
+				if (SteamFriends.GetFriendGamePlayed(SteamFriends.GetFriendByIndex(i, EFriendFlags.k_EFriendFlagImmediate), out game) && seen.Add(game.m_steamIDLobby)
+					&& SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, "netver") != "")
+				{
+					Add(game.m_steamIDLobby.m_SteamID, true, key => SteamMatchmaking.GetLobbyData(game.m_steamIDLobby, key));
+				}
+			}
+			Working = false;
+		}
 	}
 
 	internal class GalaxyPublicLobbyListRequest : LobbyListRequest
 	{
 		public GalaxyPublicLobbyListRequest(string versionString, string definitionHashString) : base(versionString, definitionHashString)
 		{
+		}
+
+		protected override void Request()
+		{
+			Working = false;
 		}
 	}
 }

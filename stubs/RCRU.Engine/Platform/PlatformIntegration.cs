@@ -1,11 +1,16 @@
-// Stand-in for the game engine's Steam and GOG Galaxy sign-in: neither platform is ever signed in here.
+// Stand-in for the game engine's Steam and GOG Galaxy sign-in. Steam is off (never signed in) unless the environment variable
+// RCRU_STEAM_USER names the user signed in on this instance; its lobbies are LocalLobbies on this machine. Galaxy is never signed in.
 namespace RCRU.Engine
 {
 	public static class SteamIntegration
 	{
-		public static bool Available => false;
+		static LocalLobbies user;
 
-		public static string PlayerName => null;
+		internal static LocalLobbies User => LocalLobbies.SignIn(ref user, "RCRU_STEAM_USER", "steam");
+
+		public static bool Available => User != null;
+
+		public static string PlayerName => User?.name;
 	}
 
 	public static class GalaxyIntegration
