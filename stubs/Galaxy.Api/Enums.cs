@@ -22,12 +22,20 @@ namespace Galaxy.Api
 	public enum LobbyEnterResult
 	{
 		LOBBY_ENTER_RESULT_SUCCESS,
+		LOBBY_ENTER_RESULT_LOBBY_DOES_NOT_EXIST,
 	}
 
 	[System.Flags]
 	public enum LobbyMemberStateChange
 	{
+		LOBBY_MEMBER_STATE_CHANGED_ENTERED = 0x0001,
 		LOBBY_MEMBER_STATE_CHANGED_LEFT = 0x0002,
+	}
+
+	public enum LobbyComparisonType
+	{
+		LOBBY_COMPARISON_TYPE_EQUAL,
+		LOBBY_COMPARISON_TYPE_NOT_EQUAL,
 	}
 
 	public enum FailureReason

@@ -1,4 +1,4 @@
-// Stand-in for the GOG Galaxy SDK: the listener classes the game derives its callbacks from. Nothing calls them here: Galaxy is never signed in.
+// Stand-in for the GOG Galaxy SDK: the listener classes the game derives its callbacks from, called by GalaxyInstance.RunListeners.
 namespace Galaxy.Api
 {
 	public abstract class IGalaxyListener
@@ -35,5 +35,10 @@ namespace Galaxy.Api
 	public abstract class ILobbyMessageListener : IGalaxyListener
 	{
 		public abstract void OnLobbyMessageReceived(GalaxyID lobbyID, GalaxyID senderID, uint messageID, uint messageLength);
+	}
+
+	public abstract class ILobbyListListener : IGalaxyListener
+	{
+		public abstract void OnLobbyList(uint lobbyCount, bool ioFailure);
 	}
 }

@@ -36,7 +36,7 @@ namespace Steamworks
 			{
 				if (e.change == LocalLobbies.Change.Message)
 					Callback<LobbyChatMsg_t>.Dispatch(new LobbyChatMsg_t { m_ulSteamIDLobby = e.lobby, m_ulSteamIDUser = e.user, m_eChatEntryType = (byte)EChatEntryType.k_EChatEntryTypeChatMsg, m_iChatID = (uint)e.message });
-				else if (e.change != LocalLobbies.Change.Closed)
+				else
 					Callback<LobbyChatUpdate_t>.Dispatch(new LobbyChatUpdate_t { m_ulSteamIDLobby = e.lobby, m_ulSteamIDUserChanged = e.user, m_ulSteamIDMakingChange = e.user, m_rgfChatMemberStateChange = (uint)e.change });
 			}
 		}
@@ -72,7 +72,7 @@ namespace Steamworks
 
 	public static class SteamMatchmaking
 	{
-		static readonly List<(string key, string value, ELobbyComparison comparison)> filters = new List<(string, string, ELobbyComparison)>();
+		static readonly List<(string key, string value, bool equal)> filters = new List<(string, string, bool)>();
 		static List<ulong> found = new List<ulong>();
 
 		static LocalLobbies User => SteamIntegration.User;
@@ -109,7 +109,7 @@ namespace Steamworks
 
 		public static void AddRequestLobbyListStringFilter(string pchKeyToMatch, string pchValueToMatch, ELobbyComparison eComparisonType)
 		{
-			filters.Add((pchKeyToMatch, pchValueToMatch, eComparisonType));
+			filters.Add((pchKeyToMatch, pchValueToMatch, eComparisonType == ELobbyComparison.k_ELobbyComparisonEqual));
 		}
 
 		/// <summary>Asks for the public lobbies that pass the filters added since the last request; LobbyMatchList_t answers.</summary>
@@ -117,8 +117,7 @@ namespace Steamworks
 		{
 			if (User == null)
 				return SteamAPICall_t.Invalid;
-			found = User.Lobbies().Where(l => l.type == (int)ELobbyType.k_ELobbyTypePublic).Select(l => l.lobby)
-				.Where(l => filters.All(f => (User.GetData(l, f.key) == f.value) == (f.comparison == ELobbyComparison.k_ELobbyComparisonEqual))).ToList();
+			found = User.Find((int)ELobbyType.k_ELobbyTypePublic, filters);
 			filters.Clear();
 			return SteamAPI.Answer(new LobbyMatchList_t { m_nLobbiesMatching = (uint)found.Count });
 		}

@@ -113,10 +113,12 @@ namespace RCRU.Tests
 			driver.StepUntil(() => host.peer.manager.GameState.GetPlayerIncludeInactive(1) != null, 60);
 		}
 
-		[Fact]
-		public void ASteamLobbyIsListedAndJoined()
+		[Theory]
+		[InlineData("steam")]
+		[InlineData("galaxy")]
+		public void ALobbyIsListedAndJoined(string platform)
 		{
-			WithLobbyHost("steam", RCRUGame.LobbyVersionString, (driver, host) =>
+			WithLobbyHost(platform, RCRUGame.LobbyVersionString, (driver, host) =>
 			{
 				Assert.Equal("Peer's game", LobbyScreen.publicLobbies.Results.Single().name);
 				JoinsTheListedLobby(driver, host);

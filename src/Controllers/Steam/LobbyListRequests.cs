@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Common;
+using Galaxy.Api;
 using RCRU.Engine;
 using Steamworks;
 
@@ -110,13 +111,47 @@ namespace RCRU
 
 	internal class GalaxyPublicLobbyListRequest : LobbyListRequest
 	{
+		private LobbyListListener listener;
+
 		public GalaxyPublicLobbyListRequest(string versionString, string definitionHashString) : base(versionString, definitionHashString)
 		{
 		}
 
 		protected override void Request()
 		{
+			if (listener == null)
+			{
+				listener = new LobbyListListener(OnLobbyList);
+				GalaxyInstance.ListenerRegistrar().Register(9 /* LOBBY_LIST */, listener);
+			}
+			GalaxyInstance.Matchmaking().AddRequestLobbyListStringFilter("netver", "", LobbyComparisonType.LOBBY_COMPARISON_TYPE_NOT_EQUAL);
+			GalaxyInstance.Matchmaking().RequestLobbyList(true);
+		}
+
+		private void OnLobbyList(uint lobbyCount, bool ioFailure)
+		{
+			if (!Working) return;
+			for (uint i = 0; i < lobbyCount && !ioFailure; i++)
+			{
+				GalaxyID lobby = GalaxyInstance.Matchmaking().GetLobbyByIndex(i);
+				Add(lobby.ToUint64(), false, key => GalaxyInstance.Matchmaking().GetLobbyData(lobby, key));
+			}
 			Working = false;
+		}
+
+		private class LobbyListListener : ILobbyListListener
+		{
+			private readonly Action<uint, bool> callback;
+
+			public LobbyListListener(Action<uint, bool> callback)
+			{
+				this.callback = callback;
+			}
+
+			public override void OnLobbyList(uint lobbyCount, bool ioFailure)
+			{
+				callback(lobbyCount, ioFailure);
+			}
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace RCRU.Engine
 {
 	public sealed class LocalLobbies
 	{
-		public enum Change { Entered = 1, Left = 2, Message = 3, Closed = 4 }
+		public enum Change { Entered = 1, Left = 2, Message = 3 }
 
 		public struct Event
 		{
@@ -124,6 +124,10 @@ namespace RCRU.Engine
 			.Select(d => ulong.TryParse(Path.GetFileName(d), out ulong lobby) && Info(lobby) is string[] info ? (lobby, int.Parse(info[1])) : (0, 0))
 			.Where(l => l.lobby != 0).ToList();
 
+		/// <summary>The lobbies of a type whose data pass the filters (key, value, whether they must be equal or differ).</summary>
+		public List<ulong> Find(int type, IEnumerable<(string key, string value, bool equal)> filters) => Lobbies().Where(l => l.type == type)
+			.Select(l => l.lobby).Where(l => filters.All(f => (GetData(l, f.key) == f.value) == f.equal)).ToList();
+
 		public ulong Create(int type, int maxMembers)
 		{
 			ulong lobby = (ulong)random.NextInt64(1, long.MaxValue);
@@ -201,7 +205,7 @@ namespace RCRU.Engine
 		}
 
 		/// <summary>What happened in the lobbies this user is in since the last poll: members entered or left (not this user), messages
-		/// (this user's own too), lobbies that closed.</summary>
+		/// (this user's own too).</summary>
 		public List<Event> Poll()
 		{
 			var events = new List<Event>();
@@ -226,10 +230,7 @@ namespace RCRU.Engine
 					}
 				}
 				if (!members.Contains(user))
-				{
-					joined.Remove(lobby);
-					events.Add(new Event { lobby = lobby, change = Change.Closed });
-				}
+					joined.Remove(lobby); // closed
 			}
 			return events;
 		}

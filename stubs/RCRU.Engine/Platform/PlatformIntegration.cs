@@ -1,5 +1,5 @@
-// Stand-in for the game engine's Steam and GOG Galaxy sign-in. Steam is off (never signed in) unless the environment variable
-// RCRU_STEAM_USER names the user signed in on this instance; its lobbies are LocalLobbies on this machine. Galaxy is never signed in.
+// Stand-in for the game engine's Steam and GOG Galaxy sign-in. Each is off (never signed in) unless its environment variable,
+// RCRU_STEAM_USER or RCRU_GALAXY_USER, names the user signed in on this instance; the lobbies are LocalLobbies on this machine.
 namespace RCRU.Engine
 {
 	public static class SteamIntegration
@@ -15,16 +15,21 @@ namespace RCRU.Engine
 
 	public static class GalaxyIntegration
 	{
-		public static bool InUse => false;
+		static LocalLobbies user;
 
-		public static bool Ready => false;
+		internal static LocalLobbies User => LocalLobbies.SignIn(ref user, "RCRU_GALAXY_USER", "galaxy");
 
-		public static bool Online => false;
+		public static bool InUse => User != null;
 
-		public static string PlayerName => null;
+		public static bool Ready => InUse;
+
+		public static bool Online => InUse;
+
+		public static string PlayerName => User?.name;
 
 		public static void Update()
 		{
+			Galaxy.Api.GalaxyInstance.RunListeners();
 		}
 	}
 }
