@@ -15,8 +15,9 @@ namespace fwd.rollback
 {
 	// The host gathers every player's input for a frame, steps it and sends the whole frame to the clients, which step it too;
 	// players join and leave at a frame every peer agrees on, and a joining client starts from the host's game state at its join
-	// frame. Every CheckInterval frames the peers compare their game state snapshots; where they differ, both sides hand them
-	// to IAcceptsDesyncDumps (once a peer).
+	// frame. Ahead of the frames so agreed, each peer steps its own newest input at once, guessing the others' (their last
+	// agreed input), and rolls back to a snapshot where a guess was wrong. Every CheckInterval frames the peers compare their
+	// game state snapshots; where they differ, both sides hand them to IAcceptsDesyncDumps (once a peer).
 	public class RollbackDriver
 	{
 		public static readonly TimeSpan FrameTime = TimeSpan.FromTicks(166667);
@@ -29,6 +30,12 @@ namespace fwd.rollback
 			public bool join, applied;
 			public string name;
 			public byte[] data;
+		}
+
+		class Guess
+		{
+			public byte[] state;
+			public MultiInputState lastInput, input;
 		}
 
 		class Remote
@@ -45,7 +52,7 @@ namespace fwd.rollback
 
 		int localPlayer = -1;
 		bool isHost;
-		int simFrame, inputFrame, startFrame, receivedUpTo, inputAck, lastEventSeq = -1, hashFrame = -1, dumpedFrame = -1, nextChunkSend, joinStateReceived = -1;
+		int simFrame, inputFrame, startFrame, predFrame, steppedUpTo, receivedUpTo, inputAck, lastEventSeq = -1, hashFrame = -1, dumpedFrame = -1, nextChunkSend, joinStateReceived = -1;
 		byte[] hash, joinState;
 		TimeSpan accumulated;
 		readonly bool[] active = new bool[4];
@@ -56,6 +63,7 @@ namespace fwd.rollback
 		readonly List<PlayerEvent> events = new List<PlayerEvent>();
 		readonly Remote[] remotes = new Remote[4];
 		readonly Dictionary<int, byte[]> snapshots = new Dictionary<int, byte[]>();
+		readonly Dictionary<int, Guess> guesses = new Dictionary<int, Guess>(); // the frames from simFrame to predFrame, stepped on a guess
 		bool snapshotsFailed;
 
 		public RollbackDriver(GameStateManager gameStateManager, IAcceptsDesyncDumps desyncDumps, P2PNetwork network, int ticksPerFrame)
@@ -82,6 +90,8 @@ namespace fwd.rollback
 				for (int steps = 0; steps < 2 && CanSimulate(); steps++)
 					Simulate();
 			}
+			while (predFrame < inputFrame && joinStateReceived < 0 && !snapshotsFailed)
+				Predict();
 			if (accumulated > FrameTime)
 				accumulated = FrameTime;
 			network.SendFrames(this);
@@ -89,6 +99,8 @@ namespace fwd.rollback
 
 		bool CanSimulate()
 		{
+			if (events.Any(e => !e.applied && e.frame <= simFrame))
+				RollBack(simFrame);
 			ApplyEvents(simFrame);
 			if (!isHost)
 				return joinStateReceived < 0 && frames.ContainsKey(simFrame);
@@ -114,13 +126,55 @@ namespace fwd.rollback
 			}
 			else
 				frame = frames[f];
-			gameStateManager.Update(frame, true);
+			if (f < predFrame && !guesses[f].input.Equals(frame))
+				RollBack(f);
+			if (f == predFrame)
+				Step(frame);
 			simFrame++;
+			guesses.Remove(f);
 			frames.Remove(f - KeepFrames);
 			for (int p = 0; p < 4; p++)
 				inputs[p].Remove(f - KeepFrames);
 			if (f % CheckInterval == 0 && f > startFrame && !snapshotsFailed && PlayerCount > 1)
 				CheckState(f);
+		}
+
+		void Step(MultiInputState frame)
+		{
+			gameStateManager.Update(frame, predFrame >= steppedUpTo);
+			steppedUpTo = Math.Max(steppedUpTo, ++predFrame);
+		}
+
+		// our own input at once, the others' as last agreed
+		void Predict()
+		{
+			var state = Snapshot();
+			if (state == null)
+				return;
+			frames.TryGetValue(simFrame - 1, out var agreed);
+			var frame = default(MultiInputState);
+			for (int p = 0; p < 4; p++)
+				if (active[p])
+					frame[p] = inputs[p].TryGetValue(predFrame, out var input) ? input : agreed[p];
+			guesses[predFrame] = new Guess { state = state, lastInput = gameStateManager.lastInput, input = frame };
+			Step(frame);
+		}
+
+		void RollBack(int frame)
+		{
+			if (frame >= predFrame)
+				return;
+			var guess = guesses[frame];
+			Restore(new BinaryReader(new MemoryStream(guess.state)));
+			gameStateManager.lastInput = guess.lastInput;
+			predFrame = frame;
+		}
+
+		void Restore(BinaryReader br)
+		{
+			var state = gameStateManager.GameState;
+			Field.Deserialize(new DeserializeContext(br, gameStateManager.definitionTable), br, ref state);
+			gameStateManager.ReplaceGameState(state);
 		}
 
 		#region Players
@@ -136,7 +190,8 @@ namespace fwd.rollback
 		void Begin(int player, int frame)
 		{
 			localPlayer = player;
-			simFrame = inputFrame = startFrame = frame;
+			simFrame = inputFrame = startFrame = predFrame = steppedUpTo = frame;
+			guesses.Clear();
 			receivedUpTo = inputAck = frame - 1;
 			for (int i = 0; i < InputDelay; i++)
 				inputs[player][inputFrame++] = default(InputState);
@@ -247,7 +302,7 @@ namespace fwd.rollback
 			frames.TryGetValue(simFrame - 1, out var last);
 			for (int p = 0; p < 4; p++)
 				WriteInput(bw, last[p]);
-			bw.Write(Snapshot() ?? new byte[0]);
+			bw.Write(SnapshotBefore(simFrame) ?? new byte[0]);
 			return stream.ToArray();
 		}
 
@@ -260,11 +315,7 @@ namespace fwd.rollback
 				last[p] = ReadInput(br);
 			gameStateManager.lastInput = last;
 			if (br.BaseStream.Position < joinState.Length)
-			{
-				var state = gameStateManager.GameState;
-				Field.Deserialize(new DeserializeContext(br, gameStateManager.definitionTable), br, ref state);
-				gameStateManager.ReplaceGameState(state);
-			}
+				Restore(br);
 			joinState = null;
 			joinStateReceived = -1;
 			network.Log("Took the host's game state at frame " + simFrame);
@@ -438,9 +489,15 @@ namespace fwd.rollback
 			}
 		}
 
+		// the state before a frame is stepped, once it was stepped on a guess
+		byte[] SnapshotBefore(int frame)
+		{
+			return frame < predFrame ? guesses[frame].state : Snapshot();
+		}
+
 		void CheckState(int frame)
 		{
-			var snapshot = Snapshot();
+			var snapshot = SnapshotBefore(frame + 1);
 			if (snapshot == null)
 				return;
 			snapshots[frame] = snapshot;

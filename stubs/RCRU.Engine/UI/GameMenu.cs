@@ -85,15 +85,19 @@ namespace RCRU.Engine.UI
 		}
 
 		// Each player's input in turn when anyone may drive the menu, else the controlling player's.
-		// selectedItemIndex tells, until the next call, which item was chosen.
+		// selectedItemIndex tells which item was chosen, until the input changes (so all the frames a network game steps in one
+		// update, the chosen one and those after it with the same input, tell it to the screens).
 		public void HandleInput(IReadOnlyContext context, Definitions definitions, IAudioPlayer audioPlayer, ILocalizationProvider loc)
 		{
-			selectedItemIndex = -1;
+			PlayerInput[] inputs = context.AllPlayerInputs;
+			if (Array.Exists(inputs, input => input.current.buttons != input.last.buttons))
+			{
+				selectedItemIndex = -1;
+			}
 			if (host == null || playerIndex == Hidden || IsTransitioning)
 			{
 				return;
 			}
-			PlayerInput[] inputs = context.AllPlayerInputs;
 			var h = host;
 			if (playerIndex >= 0)
 			{
