@@ -189,6 +189,46 @@ namespace RCRU.Tests
 			}
 		}
 
+		[Fact]
+		public void InANetworkGameOnePressOnThePauseMenuSavesOrOpensTheExitToTitleQuestion()
+		{
+			using (var driver = new GameDriver())
+			{
+				SkipToTitle(driver);
+				var game = driver.game;
+				using (var peer = new Peer(game))
+				{
+					try
+					{
+						peer.Host();
+						driver.AfterEachFrame = peer.Step;
+						EnterLobby(driver, true);
+						PressUntil(driver, Keys.Z, () => game.network.IsApplicationConnected);
+						driver.StepUntil(() => game.gameStateManager.GameState.currentLevelBehaviour is GameSetupLevel, 60);
+
+						// the joiner starts the game from the setup and pauses in the level (its input reaches the host and comes back)
+						PressUntil(driver, Keys.Down, () => SetupMenuItem(game.gameStateManager) == 9);
+						driver.Press(Keys.Z);
+						driver.StepUntil(() => !game.gameStateManager.GameState.currentLevelBehaviour.IsMenuLevel, 60);
+						driver.Press(Keys.Space);
+						var pauseScreen = StoryTests.Reach<PauseScreen>(driver);
+						var pauseMenu = game.gameStateManager.GameState.pauseMenus.Single().gameMenu;
+						PressUntil(driver, Keys.Down, () => pauseMenu.itemIndex == 5);
+
+						driver.Press(Keys.Z);
+						Assert.EndsWith(game.definitions.GetSingleString(Symbols.SavedGame, Language.EnUs), pauseScreen.dialogueManager.CurrentLine?.line);
+						driver.Press(Keys.Down, Keys.Z);
+						Assert.IsType<ExitToTitleModal>(driver.Top<PureLocalModalScreen>()?.localHost.host);
+						Assert.Equal(0, peer.dumps);
+					}
+					finally
+					{
+						game.network?.Shutdown();
+					}
+				}
+			}
+		}
+
 		static string PanicMessage(GameDriver driver)
 		{
 			driver.StepUntil(() => driver.Top<NetworkPanicScreen>() != null, 300);
