@@ -6,6 +6,7 @@ using RCRU.Engine;
 using RCRU.Engine.Actors;
 using RCRU.Engine.LevelBehaviours;
 using RCRU.Engine.LocalData;
+using RCRU.Engine.Unlocks;
 using RCRU.Screens;
 using RCRU.Screens.Modals;
 using Xunit;
@@ -105,6 +106,35 @@ namespace RCRU.Tests
 				Assert.Equal(CharacterType.Ryan, save.selectedCharacters[0].characterType);
 				Assert.Equal("ABan", save.unlocks.GetHeroIfUnlockedLazyCreate(CharacterType.Ryan).customName);
 				Assert.Equal("school-yard", save.lastLevelBehaviour);
+			}
+		}
+
+		[Fact]
+		public void ALoadedSaveComesBackWithItsCharacterAndNameAndKeepsThemOnExitToTitle()
+		{
+			using (var driver = StartAtTitle())
+			{
+				var save = SaveGame.NewGame(driver.game.definitions, Common.Language.EnUs, false, false);
+				save.selectedCharacters[0] = new SelectedCharacter(CharacterType.Glen);
+				save.unlocks.GetHeroIfUnlockedLazyCreate(CharacterType.Glen).customName = "ABen";
+				save.WriteToFile(driver.game.definitions);
+
+				ChooseSaveGame(driver, 0);
+				PressTimes(driver, Keys.Down, 9);
+				driver.Press(Keys.Z);
+				driver.StepUntil(() => !driver.AllScreens.Any(), 300);
+				var player = driver.game.gameStateManager.GameState.GetPlayerIncludeInactive(0);
+				Assert.Equal(CharacterType.Glen, player.Type);
+				Assert.Equal("ABen", player.Name);
+
+				driver.Press(Keys.Space);
+				Reach<PauseScreen>(driver);
+				PressTimes(driver, Keys.Down, 6);
+				driver.Press(Keys.Z, Keys.Left, Keys.Z);
+				Reach<TitleScreen>(driver);
+				save = SaveGame.LoadSaveGamePreviews(driver.game.definitions).Single();
+				Assert.Equal(CharacterType.Glen, save.selectedCharacters[0].characterType);
+				Assert.Equal("ABen", save.unlocks.GetHeroIfUnlockedLazyCreate(CharacterType.Glen).customName);
 			}
 		}
 

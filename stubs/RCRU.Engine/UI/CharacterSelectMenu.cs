@@ -130,14 +130,18 @@ namespace RCRU.Engine.UI
 			}
 		}
 
-		// The next (or previous) character the slot's unlocks allow in this game type.
+		// The next (or previous) character the slot's unlocks allow in this game type; an empty slot first takes the one played
+		// there most recently (a loaded save's).
 		public void CycleCharacter(IReadOnlyContext context, int slot, int direction)
 		{
 			var state = context.GameState ?? gameState;
 			var slotUnlock = GetUnlockCollectionForSlot(slot);
 			ulong mask = UnlockCollection.GetMaskFor(gameType == GameType.Arena, state.storyProgress.Act == 0, state.storyProgress.wonAndResetStory, slotUnlock.HasExclusiveKunioAndRiki);
 			var current = selectedCharacters[slot];
-			selectedCharacters[slot] = new SelectedCharacter(slotUnlock.GetNextAvailable(current.characterType, mask, direction), current.skinIndex);
+			var recent = mostRecentCharacter != null && slot < mostRecentCharacter.Length ? mostRecentCharacter[slot] : default(SelectedCharacter);
+			selectedCharacters[slot] = !current.Valid && recent.Valid && slotUnlock.IsAvailable(recent.characterType, mask)
+				? recent
+				: new SelectedCharacter(slotUnlock.GetNextAvailable(current.characterType, mask, direction), current.skinIndex);
 		}
 
 		public void Update(IReadOnlyContext context, Definitions definitions)
