@@ -96,8 +96,8 @@ namespace RCRU.Tests
 			Assert.IsType<GameSetupLevel>(driver.game.gameStateManager.GameState.currentLevelBehaviour);
 		}
 
-		[Fact]
-		public void JoiningALanGameFoundOnThisMachineTakesTheHostsStateAndStepsItsFrames()
+		/// <summary>Runs the game joined, from its Lobby, to a peer hosting on this machine.</summary>
+		static void WithAJoinedPeer(Action<GameDriver, Peer> test)
 		{
 			using (var driver = new GameDriver())
 			{
@@ -111,26 +111,7 @@ namespace RCRU.Tests
 						driver.AfterEachFrame = peer.Step;
 						EnterLobby(driver, true);
 						PressUntil(driver, Keys.Z, () => game.network.IsApplicationConnected);
-
-						// the joiner's player is on the host, and the joiner runs the host's game setup room with both players
-						Assert.Equal(1, game.network.LocalPeerInfo.InputAssignment.GetFirstAssignedPlayerIndex());
-						driver.StepUntil(() => peer.manager.GameState.GetPlayerIncludeInactive(1) != null, 60);
-						driver.StepUntil(() => game.gameStateManager.GameState.currentLevelBehaviour is GameSetupLevel, 60);
-						Assert.Equal(CharacterType.Ryan, game.gameStateManager.GameState.GetPlayerIncludeInactive(0).Type);
-
-						// inputs pass both ways: the peer's Down, then the joiner's, move the one setup menu on both sides
-						peer.input[0] = new InputState(1u << (int)PlayerButton.Down);
-						driver.Step(3);
-						peer.input[0] = default(InputState);
-						driver.Press(Keys.Down);
-						driver.Step(20);
-						Assert.Equal(2, SetupMenuItem(peer.manager));
-						Assert.Equal(2, SetupMenuItem(game.gameStateManager));
-
-						// the peers compare their states every 2 s from the join on: they must agree
-						driver.Step(150);
-						Assert.Equal(0, peer.dumps);
-						Assert.Empty(DesyncFiles);
+						test(driver, peer);
 					}
 					finally
 					{
@@ -138,6 +119,35 @@ namespace RCRU.Tests
 					}
 				}
 			}
+		}
+
+		[Fact]
+		public void JoiningALanGameFoundOnThisMachineTakesTheHostsStateAndStepsItsFrames()
+		{
+			WithAJoinedPeer((driver, peer) =>
+			{
+				var game = driver.game;
+
+				// the joiner's player is on the host, and the joiner runs the host's game setup room with both players
+				Assert.Equal(1, game.network.LocalPeerInfo.InputAssignment.GetFirstAssignedPlayerIndex());
+				driver.StepUntil(() => peer.manager.GameState.GetPlayerIncludeInactive(1) != null, 60);
+				driver.StepUntil(() => game.gameStateManager.GameState.currentLevelBehaviour is GameSetupLevel, 60);
+				Assert.Equal(CharacterType.Ryan, game.gameStateManager.GameState.GetPlayerIncludeInactive(0).Type);
+
+				// inputs pass both ways: the peer's Down, then the joiner's, move the one setup menu on both sides
+				peer.input[0] = new InputState(1u << (int)PlayerButton.Down);
+				driver.Step(3);
+				peer.input[0] = default(InputState);
+				driver.Press(Keys.Down);
+				driver.Step(20);
+				Assert.Equal(2, SetupMenuItem(peer.manager));
+				Assert.Equal(2, SetupMenuItem(game.gameStateManager));
+
+				// the peers compare their states every 2 s from the join on: they must agree
+				driver.Step(150);
+				Assert.Equal(0, peer.dumps);
+				Assert.Empty(DesyncFiles);
+			});
 		}
 
 		[Fact]
@@ -193,41 +203,26 @@ namespace RCRU.Tests
 		[Fact]
 		public void InANetworkGameOnePressOnThePauseMenuSavesOrOpensTheExitToTitleQuestion()
 		{
-			using (var driver = new GameDriver())
+			WithAJoinedPeer((driver, peer) =>
 			{
-				SkipToTitle(driver);
 				var game = driver.game;
-				using (var peer = new Peer(game))
-				{
-					try
-					{
-						peer.Host();
-						driver.AfterEachFrame = peer.Step;
-						EnterLobby(driver, true);
-						PressUntil(driver, Keys.Z, () => game.network.IsApplicationConnected);
-						driver.StepUntil(() => game.gameStateManager.GameState.currentLevelBehaviour is GameSetupLevel, 60);
+				driver.StepUntil(() => game.gameStateManager.GameState.currentLevelBehaviour is GameSetupLevel, 60);
 
-						// the joiner starts the game from the setup and pauses in the level (its input reaches the host and comes back)
-						PressUntil(driver, Keys.Down, () => SetupMenuItem(game.gameStateManager) == 9);
-						driver.Press(Keys.Z);
-						driver.StepUntil(() => !game.gameStateManager.GameState.currentLevelBehaviour.IsMenuLevel, 60);
-						driver.Press(Keys.Space);
-						var pauseScreen = StoryTests.Reach<PauseScreen>(driver);
-						var pauseMenu = game.gameStateManager.GameState.pauseMenus.Single().gameMenu;
-						PressUntil(driver, Keys.Down, () => pauseMenu.itemIndex == 5);
+				// the joiner starts the game from the setup and pauses in the level (its input reaches the host and comes back)
+				PressUntil(driver, Keys.Down, () => SetupMenuItem(game.gameStateManager) == 9);
+				driver.Press(Keys.Z);
+				driver.StepUntil(() => !game.gameStateManager.GameState.currentLevelBehaviour.IsMenuLevel, 60);
+				driver.Press(Keys.Space);
+				var pauseScreen = StoryTests.Reach<PauseScreen>(driver);
+				var pauseMenu = game.gameStateManager.GameState.pauseMenus.Single().gameMenu;
+				PressUntil(driver, Keys.Down, () => pauseMenu.itemIndex == 5);
 
-						driver.Press(Keys.Z);
-						Assert.EndsWith(game.definitions.GetSingleString(Symbols.SavedGame, Language.EnUs), pauseScreen.dialogueManager.CurrentLine?.line);
-						driver.Press(Keys.Down, Keys.Z);
-						Assert.IsType<ExitToTitleModal>(driver.Top<PureLocalModalScreen>()?.localHost.host);
-						Assert.Equal(0, peer.dumps);
-					}
-					finally
-					{
-						game.network?.Shutdown();
-					}
-				}
-			}
+				driver.Press(Keys.Z);
+				Assert.EndsWith(game.definitions.GetSingleString(Symbols.SavedGame, Language.EnUs), pauseScreen.dialogueManager.CurrentLine?.line);
+				driver.Press(Keys.Down, Keys.Z);
+				Assert.IsType<ExitToTitleModal>(driver.Top<PureLocalModalScreen>()?.localHost.host);
+				Assert.Equal(0, peer.dumps);
+			});
 		}
 
 		internal static string PanicMessage(GameDriver driver)
