@@ -115,10 +115,8 @@ namespace Galaxy.Api
 		public uint GetLobbyMessage(GalaxyID lobbyID, uint messageID, ref GalaxyID senderID, ref byte[] msg, uint internalBufferLen)
 		{
 			ulong sender = 0;
-			byte[] body = Me?.Message((int)messageID, out sender) ?? new byte[0];
+			int length = Me?.CopyMessage((int)messageID, msg, (int)internalBufferLen, out sender) ?? 0;
 			senderID = new GalaxyID(sender);
-			int length = Math.Min(body.Length, (int)internalBufferLen);
-			Array.Copy(body, msg, length);
 			return (uint)length;
 		}
 

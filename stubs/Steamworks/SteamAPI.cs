@@ -99,11 +99,9 @@ namespace Steamworks
 		public static int GetLobbyChatEntry(CSteamID steamIDLobby, int iChatID, out CSteamID pSteamIDUser, byte[] pvData, int cubData, out EChatEntryType peChatEntryType)
 		{
 			ulong sender = 0;
-			byte[] body = User?.Message(iChatID, out sender) ?? new byte[0];
+			int length = User?.CopyMessage(iChatID, pvData, cubData, out sender) ?? 0;
 			pSteamIDUser = new CSteamID(sender);
 			peChatEntryType = EChatEntryType.k_EChatEntryTypeChatMsg;
-			int length = Math.Min(body.Length, cubData);
-			Array.Copy(body, pvData, length);
 			return length;
 		}
 

@@ -200,8 +200,18 @@ namespace RCRU.Engine
 		/// <summary>A message Poll reported, by its number.</summary>
 		public byte[] Message(int message, out ulong sender)
 		{
-			sender = message >= 0 && message < messages.Count ? messages[message].sender : 0;
-			return message >= 0 && message < messages.Count ? messages[message].body : new byte[0];
+			bool known = message >= 0 && message < messages.Count;
+			sender = known ? messages[message].sender : 0;
+			return known ? messages[message].body : new byte[0];
+		}
+
+		/// <summary>Copies as much of a message as the buffer takes; gives back the length copied.</summary>
+		public int CopyMessage(int message, byte[] buffer, int size, out ulong sender)
+		{
+			byte[] body = Message(message, out sender);
+			int length = Math.Min(body.Length, size);
+			Array.Copy(body, buffer, length);
+			return length;
 		}
 
 		/// <summary>What happened in the lobbies this user is in since the last poll: members entered or left (not this user), messages
