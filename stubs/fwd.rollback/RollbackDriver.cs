@@ -85,7 +85,8 @@ namespace fwd.rollback
 			for (int ticks = 0; accumulated >= FrameTime && ticks < 4; ticks++)
 			{
 				accumulated -= FrameTime;
-				if (inputFrame < simFrame + MaxAhead)
+				// MaxAhead frames ahead we wait for the others, but a change of our input is never dropped (the screens act on it now)
+				if (inputFrame < simFrame + MaxAhead || !inputs[localPlayer].TryGetValue(inputFrame - 1, out var last) || last.buttons != localInput[LocalInputSourceIndex].buttons)
 					inputs[localPlayer][inputFrame++] = localInput[LocalInputSourceIndex];
 				for (int steps = 0; steps < 2 && CanSimulate(); steps++)
 					Simulate();

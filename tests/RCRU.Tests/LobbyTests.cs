@@ -217,12 +217,41 @@ namespace RCRU.Tests
 				var pauseMenu = game.gameStateManager.GameState.pauseMenus.Single().gameMenu;
 				PressUntil(driver, Keys.Down, () => pauseMenu.itemIndex == 5);
 
+				// Save with the other peer a second behind (it steps no frame), Exit to title without lag
+				driver.AfterEachFrame = null;
+				driver.Step(60);
 				driver.Press(Keys.Z);
 				Assert.EndsWith(game.definitions.GetSingleString(Symbols.SavedGame, Language.EnUs), pauseScreen.dialogueManager.CurrentLine?.line);
+				driver.AfterEachFrame = peer.Step;
+				driver.Step(60);
 				driver.Press(Keys.Down, Keys.Z);
 				Assert.IsType<ExitToTitleModal>(driver.Top<PureLocalModalScreen>()?.localHost.host);
 				Assert.Equal(0, peer.dumps);
 			});
+		}
+
+		[Fact]
+		public void InTheHostedSetupRoomTheBackKeyAsksWhetherToLeaveAndNoKeepsTheSetupShowing()
+		{
+			using (var driver = new GameDriver())
+			{
+				try
+				{
+					HostFromTheLobby(driver);
+					var setupMenu = ((MenuLevel)driver.game.gameStateManager.GameState.currentLevelBehaviour).gameMenu;
+					driver.Step(60);
+					driver.Press(Keys.X);
+					Assert.IsType<ExitToTitleModal>(StoryTests.Reach<PureLocalModalScreen>(driver).localHost.host);
+					driver.Press(Keys.Z);
+					driver.StepUntil(() => driver.Top<PureLocalModalScreen>() == null, 60);
+					driver.Press(Keys.Down);
+					Assert.Equal(1, setupMenu.itemIndex);
+				}
+				finally
+				{
+					driver.game.network?.Shutdown();
+				}
+			}
 		}
 
 		internal static string PanicMessage(GameDriver driver)

@@ -247,7 +247,7 @@ namespace RCRU.Screens
                             this.ShowMessage(Symbols.ServerHostInstruction);
                             break;
                         case ServerLine.Host:
-                            var hostStr = new string(this.host).Replace("\0", string.Empty).Replace(" ", "");
+                            var hostStr = System.Text.RegularExpressions.Regex.Replace(new string(this.host).Replace("\0", string.Empty).Replace(" ", ""), @"\b0+(\d)", "$1");
                             var friendlyStr = new string(this.friendlyName).Replace("\0", string.Empty).Trim(SpaceChar);
                             if (string.IsNullOrWhiteSpace(friendlyStr))
                             {

@@ -16,7 +16,7 @@ namespace RCRU.Engine.UI
 			Cpu,
 		}
 
-		private const int SlotWidth = 88;
+		private int SlotWidth => slotCount == 1 ? 168 : 88; // one slot is as wide as the title
 
 		private readonly RCRUGameState gameState;
 		private readonly int slotCount;

@@ -195,7 +195,9 @@ namespace RCRU.Engine.UI
 			return true;
 		}
 
-		public override bool CancelItemAt(int itemIndex, IReadOnlyContext context, Definitions definitions, IAudioPlayer audioPlayer, ILocalizationProvider loc, int playerIndex) => true;
+		// The game-setup room's own menu stays shown: the game asks there whether to leave (RCRUGame.TryInvokeModal).
+		public override bool CancelItemAt(int itemIndex, IReadOnlyContext context, Definitions definitions, IAudioPlayer audioPlayer, ILocalizationProvider loc, int playerIndex)
+			=> !(context.GameState.currentLevelBehaviour is GameSetupLevel level && level.gameMenu == parentMenu);
 
 		private void Start(IReadOnlyContext context, int playerIndex)
 		{
