@@ -333,9 +333,9 @@ namespace RCRU.Tests
 				Type(driver, "Home\r127000000001\r");
 				driver.StepUntil(() => driver.Top<ManageServerScreen>() == null, 60);
 				driver.Press(Keys.Down, Keys.Z);
-				Type(driver, "Spare\r127000000002\r");
+				Type(driver, "Spare\r127000000010\r"); // each group decimal, 010 too
 				driver.StepUntil(() => driver.Top<ManageServerScreen>() == null, 60);
-				Assert.Equal("127.0.0.1\tHome\n127.0.0.2\tSpare", saved().Replace("\r", ""));
+				Assert.Equal("127.0.0.1\tHome\n127.0.0.10\tSpare", saved().Replace("\r", ""));
 
 				// edit the first: a name that overwrites the old one from its start
 				driver.Press(Keys.Up, Keys.Z);
