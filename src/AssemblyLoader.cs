@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -8,7 +9,7 @@ namespace Costura
 {
     internal static class AssemblyLoader
     {
-        private static readonly Dictionary<string, bool> nullCache = new Dictionary<string, bool>();
+        private static readonly ConcurrentDictionary<string, bool> nullCache = new ConcurrentDictionary<string, bool>();
         private static readonly Dictionary<string, string> assemblyNames = new Dictionary<string, string>();
         private static readonly Dictionary<string, string> symbolNames = new Dictionary<string, string>();
 
@@ -155,7 +156,7 @@ namespace Costura
 
             if (assembly == null)
             {
-                nullCache.Add(assemblyName, true);
+                nullCache.TryAdd(assemblyName, true);
 
                 if (requestedAssemblyName.Flags == AssemblyNameFlags.Retargetable)
                 {

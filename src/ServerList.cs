@@ -7,10 +7,13 @@ namespace RCRU.Configuration
 	public class LocalServerList : List<ServerEntry>
 	{
 		public const string ServerListFilePath = "servers.txt";
+		private string header = Symbols.Local;
 
 		internal void Save(Definitions definitions, Language language)
 		{
 			var output = new List<string>();
+			if (header != Symbols.Local)
+				output.Add("# " + header);
 			
 			foreach (ServerEntry entry in this) {
 				if(entry.friendlyName == definitions.GetSingleString(Symbols.AddServer, language)) {
@@ -20,6 +23,22 @@ namespace RCRU.Configuration
 			}
 			if (File.Exists(ServerListFilePath))
 			{
+				// the other headers' sections stay as they are, after this list's
+				if (header != Symbols.Local)
+					output.Add("# " + Symbols.Local);
+				string currentHeader = Symbols.Local;
+				foreach (string line in File.ReadAllLines(ServerListFilePath))
+				{
+					string[] cells = line.Split(new[] { '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
+					if (cells.Length == 1 && cells[0].StartsWith("#"))
+					{
+						currentHeader = cells[0].Trim('#').Trim();
+					}
+					if (currentHeader != header)
+					{
+						output.Add(line);
+					}
+				}
 				File.Delete(ServerListFilePath);
 			}
 			File.WriteAllLines(ServerListFilePath, output);
@@ -27,7 +46,7 @@ namespace RCRU.Configuration
 
 		internal static LocalServerList Load(Definitions definitions, Language language, string filterOnHeader, bool isReadOnly)
 		{
-			LocalServerList list = new LocalServerList();
+			LocalServerList list = new LocalServerList { header = filterOnHeader };
 			if (!File.Exists(ServerListFilePath))
 			{
 				using (File.CreateText(ServerListFilePath))

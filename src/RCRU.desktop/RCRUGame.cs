@@ -739,7 +739,7 @@ namespace RCRU
 		// Replaces all screens with a network error screen
 		public void NetworkPanic(string categorySymbol, string errorMessageSymbol, params object[] args)
 		{
-			network.Log("Network Panic: " + errorMessageSymbol + ": " + string.Join(", ", args));
+			network?.Log("Network Panic: " + errorMessageSymbol + ": " + string.Join(", ", args));
 			var language = uiContext.localSettings.language;
 			var category = definitions.GetSingleString(categorySymbol, language);
 			var errorMessage = string.Format(definitions.GetSingleString(errorMessageSymbol, language), args);
@@ -747,7 +747,7 @@ namespace RCRU
 		}
 		public void NetworkPanic(string errorMessageSymbol)
 		{
-			network.Log("Network Panic: " + errorMessageSymbol);
+			network?.Log("Network Panic: " + errorMessageSymbol);
 			var language = uiContext.localSettings.language;
 			var errorMessage = definitions.GetSingleString(errorMessageSymbol, language) ?? errorMessageSymbol;
 			NetworkPanicScreen(errorMessage);

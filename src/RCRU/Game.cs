@@ -203,7 +203,7 @@ namespace RCRU
 
         if (lobbyId == steam_lobbyId && IsGameServerForLobby && network.LocalPeerInfo.SideChannelId != pCallback.m_ulSteamIDUserChanged)
         {
-            if ((change & EChatMemberStateChange.k_EChatMemberStateChangeLeft) != 0)
+            if ((change & EChatMemberStateChange.k_EChatMemberStateChangeEntered) == 0)
             {
                 network.SideChannelRemove(pCallback.m_ulSteamIDUserChanged);
             }

@@ -190,7 +190,7 @@ namespace RCRU
 			{
 				if (this.postProcess == null)
 				{
-					this.postProcess = this.postProcessEffectsList[0];
+					this.postProcess = this.postProcessEffectsList[index];
 				}
 				else
 				{

@@ -344,7 +344,7 @@ namespace RCRU
                         byte level = pc.Level;
                         if (level > 1)
                         {
-                            pc.TryAddXp(gameStateManager.updateContext, pc.xp - RPG.GetXpForLevel((byte)(level - 1)), false);
+                            pc.TryAddXp(gameStateManager.updateContext, RPG.GetXpForLevel((byte)(level - 1)) - pc.xp, false);
                         }
                     }
                 }

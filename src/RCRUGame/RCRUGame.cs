@@ -63,7 +63,7 @@ namespace RCRU
 			gameState.language = this.uiContext.localSettings.language;
 			gameState.friendlyFire = this.uiContext.localSettings.friendlyFire;
 			gameState.fixedDifficulty = this.fixedDifficulty;
-			gameState.devKeyShowDamage = true;
+			gameState.devKeyShowDamage = false;
 			
 			// reset local settings
 			this.localSettings.currentSave = null;
@@ -353,7 +353,7 @@ namespace RCRU
 			network.Log("Galaxy Lobby Update: " + lobbyID + ", " + memberID + ", " + memberStateChange);
 			if(lobbyID == galaxy_lobbyId && IsGameServerForLobby && network.LocalPeerInfo.SideChannelId != memberID.ToUint64())
 			{
-				if((memberStateChange & LobbyMemberStateChange.LOBBY_MEMBER_STATE_CHANGED_LEFT)!=0)
+				if((memberStateChange & LobbyMemberStateChange.LOBBY_MEMBER_STATE_CHANGED_ENTERED)==0)
 				{
 					network.SideChannelRemove(memberID.ToUint64());
 				}

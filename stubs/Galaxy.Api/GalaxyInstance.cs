@@ -69,6 +69,11 @@ namespace Galaxy.Api
 			listeners.Add(listener);
 		}
 
+		public void Unregister(int listenerType, IGalaxyListener listener)
+		{
+			listeners.Remove(listener);
+		}
+
 		internal void Call<T>(Action<T> call)
 		{
 			foreach (var listener in listeners.OfType<T>().ToList())

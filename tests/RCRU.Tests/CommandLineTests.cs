@@ -84,6 +84,7 @@ namespace RCRU.Tests
 			{
 				try
 				{
+					driver.StepUntil(() => driver.game.DidFinishLoading); // the splash steps at 60 frames a second
 					driver.Step(30);
 					Assert.True(driver.game.IsNetworkGame);
 					Assert.Equal(47312, driver.game.network.GetInternalEndpoint().Port);
@@ -98,6 +99,7 @@ namespace RCRU.Tests
 			// No platform is signed in: the lobby join is dropped and the player stays in the starting room, without menus or network.
 			using (var driver = new GameDriver("+connect_lobby", "109775241234567890"))
 			{
+				driver.StepUntil(() => driver.game.DidFinishLoading);
 				driver.Step(30);
 				Assert.Null(driver.Top<GameScreen>());
 				Assert.Null(driver.game.network);

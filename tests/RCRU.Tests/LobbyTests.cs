@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -11,6 +12,7 @@ using RCRU.Configuration;
 using RCRU.Engine;
 using RCRU.Engine.LevelBehaviours;
 using RCRU.Engine.Levels;
+using RCRU.Engine.UI;
 using RCRU.Engine.LocalData;
 using RCRU.Engine.Unlocks;
 using RCRU.Screens;
@@ -96,13 +98,19 @@ namespace RCRU.Tests
 			Assert.IsType<GameSetupLevel>(driver.game.gameStateManager.GameState.currentLevelBehaviour);
 		}
 
-		/// <summary>Runs the game joined, from its Lobby, to a peer hosting on this machine.</summary>
-		static void WithAJoinedPeer(Action<GameDriver, Peer> test)
+		/// <summary>Runs the game joined, from its Lobby, to a peer hosting on this machine (with a save of the given character).</summary>
+		static void WithAJoinedPeer(Action<GameDriver, Peer> test, CharacterType? saved = null)
 		{
 			using (var driver = new GameDriver())
 			{
 				SkipToTitle(driver);
 				var game = driver.game;
+				if (saved != null)
+				{
+					var save = SaveGame.NewGame(game.definitions, Language.EnUs, false, false);
+					save.selectedCharacters[0] = new SelectedCharacter(saved.Value);
+					save.WriteToFile(game.definitions);
+				}
 				using (var peer = new Peer(game))
 				{
 					try
@@ -133,6 +141,7 @@ namespace RCRU.Tests
 				driver.StepUntil(() => peer.manager.GameState.GetPlayerIncludeInactive(1) != null, 60);
 				driver.StepUntil(() => game.gameStateManager.GameState.currentLevelBehaviour is GameSetupLevel, 60);
 				Assert.Equal(CharacterType.Ryan, game.gameStateManager.GameState.GetPlayerIncludeInactive(0).Type);
+				Assert.Equal(CharacterType.Bruno, peer.manager.GameState.GetPlayerIncludeInactive(1).Type); // the save's character
 
 				// inputs pass both ways: the peer's Down, then the joiner's, move the one setup menu on both sides
 				peer.input[0] = new InputState(1u << (int)PlayerButton.Down);
@@ -147,7 +156,7 @@ namespace RCRU.Tests
 				driver.Step(150);
 				Assert.Equal(0, peer.dumps);
 				Assert.Empty(DesyncFiles);
-			});
+			}, CharacterType.Bruno);
 		}
 
 		[Fact]
@@ -254,6 +263,26 @@ namespace RCRU.Tests
 			}
 		}
 
+		[Fact]
+		public void TheInternetServerListFollowsServersTxtWhenItIsDeletedOrWritten()
+		{
+			using (var driver = new GameDriver())
+			{
+				File.WriteAllText(LocalServerList.ServerListFilePath, "127.0.0.1\tHome\n");
+				EnterLobby(driver);
+				driver.Press(Keys.Right); // Join: internet
+				Func<JoinInternetGameMenu> menu = () => driver.Top<LobbyScreen>() is LobbyScreen lobby ? StoryTests.Field<DrawableGameMenu>(lobby, "localGameMenu").host as JoinInternetGameMenu : null;
+				PressUntil(driver, Keys.Z, () => menu() != null);
+				var servers = StoryTests.Field<Dictionary<string, List<ServerEntry>>>(menu(), "serverLists").Values.Single();
+				Assert.Equal("Home", servers.Single().friendlyName);
+
+				File.Delete(LocalServerList.ServerListFilePath);
+				driver.StepUntil(() => servers.Count == 0, 120);
+				File.WriteAllText(LocalServerList.ServerListFilePath, "127.0.0.2\tSpare\n");
+				driver.StepUntil(() => servers.SingleOrDefault()?.friendlyName == "Spare", 120);
+			}
+		}
+
 		internal static string PanicMessage(GameDriver driver)
 		{
 			driver.StepUntil(() => driver.Top<NetworkPanicScreen>() != null, 300);
@@ -275,6 +304,7 @@ namespace RCRU.Tests
 						peer.Host();
 						driver.AfterEachFrame = peer.Step;
 						Assert.Equal(driver.game.definitions.GetSingleString(Symbols.NetworkPanic_WrongDefinitionHash, Language.EnUs), PanicMessage(driver));
+						Assert.False(driver.game.gameStateManager.GameState.devKeyShowDamage); // the fresh game state shows no damage
 					}
 					driver.AfterEachFrame = null;
 					driver.Press(Keys.Z);
@@ -324,18 +354,19 @@ namespace RCRU.Tests
 		{
 			using (var driver = new GameDriver())
 			{
+				File.WriteAllText(LocalServerList.ServerListFilePath, "# Friends\n10.0.0.5\tPal\n"); // another section, kept as it is
 				EnterLobby(driver);
 				driver.Press(Keys.Down, Keys.Down, Keys.Z);
-				Func<string> saved = () => File.Exists(LocalServerList.ServerListFilePath) ? File.ReadAllText(LocalServerList.ServerListFilePath).Trim() : null;
+				Func<string> saved = () => File.Exists(LocalServerList.ServerListFilePath) ? File.ReadAllText(LocalServerList.ServerListFilePath).Replace("\r", "").Trim().Replace("\n# Friends\n10.0.0.5\tPal", "|Friends") : null;
 
-				// add two: a name, then the address's digits
+				// add two: a name (a letter taken back), then the address's digits
 				driver.Press(Keys.Z);
-				Type(driver, "Home\r127000000001\r");
+				Type(driver, "Homes\b\r127000000001\r");
 				driver.StepUntil(() => driver.Top<ManageServerScreen>() == null, 60);
 				driver.Press(Keys.Down, Keys.Z);
 				Type(driver, "Spare\r127000000010\r"); // each group decimal, 010 too
 				driver.StepUntil(() => driver.Top<ManageServerScreen>() == null, 60);
-				Assert.Equal("127.0.0.1\tHome\n127.0.0.10\tSpare", saved().Replace("\r", ""));
+				Assert.Equal("127.0.0.1\tHome\n127.0.0.10\tSpare|Friends", saved().Replace("\r", ""));
 
 				// edit the first: a name that overwrites the old one from its start
 				driver.Press(Keys.Up, Keys.Z);
@@ -348,7 +379,7 @@ namespace RCRU.Tests
 				driver.StepUntil(() => driver.Top<ModalScreen>() != null, 30);
 				driver.Press(Keys.Left, Keys.Z);
 				driver.StepUntil(() => driver.Top<ModalScreen>() == null, 60);
-				Assert.Equal("127.0.0.1\tBase", saved());
+				Assert.Equal("127.0.0.1\tBase|Friends", saved());
 			}
 		}
 	}

@@ -11,6 +11,10 @@ namespace RCRU.Tests
 		[Fact]
 		public void StartShowsTheBumpersThenTheTitle()
 		{
+			// the loading splash steps at the game's own frame rate
+			using (var game = new RCRUGame())
+				Assert.Equal(fwd.rollback.RollbackDriver.FrameTime, game.TargetElapsedTime);
+
 			using (var driver = new GameDriver())
 			{
 				driver.StepUntil(() => driver.Screens != null && driver.Top<LicensorScreen>() != null);

@@ -139,6 +139,16 @@ namespace RCRU
 			Working = false;
 		}
 
+		public override void Dispose()
+		{
+			if (listener != null)
+			{
+				GalaxyInstance.ListenerRegistrar().Unregister(9 /* LOBBY_LIST */, listener);
+				listener = null;
+			}
+			base.Dispose();
+		}
+
 		private class LobbyListListener : ILobbyListListener
 		{
 			private readonly Action<uint, bool> callback;

@@ -244,6 +244,7 @@ namespace RCRU
 			{
 				MessageBox.Show("Cannot continue; specified level does not have at least one player spawn!");
 				Application.Exit();
+				return;
 			}
 
 			var updateContext = new UpdateContext(gameCamera, localSettings, gameStateManager.soundRollbackManager, achievementTracker);

@@ -244,6 +244,7 @@ namespace RCRU.Screens
 
         protected override void DrawScreen(DrawableGameMenu gameMenu)
         {
+            Draw(background.CurrentFrame, Position.Zero, false);
             localGameMenu.Draw(DrawContext, true, true, true);
         }
 

@@ -315,12 +315,13 @@ namespace RCRU.Screens
                 }
                 else if (chr == 8)
                 {
-                    handopts[this.dashIndex] = SpaceChar;
-                    this.dashIndex--;
+                    if (this.dashIndex < maxChars - 1 || handopts[this.dashIndex] == SpaceChar)
+                        this.dashIndex--;
                     if (handopts == this.host && this.dashIndex > 0 && handopts[this.dashIndex] == DotChar)
                         this.dashIndex--;
                     if (this.dashIndex < 0)
                         this.dashIndex = 0;
+                    handopts[this.dashIndex] = SpaceChar;
                     this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavNegativeSound);
                     return;
                 }

@@ -308,7 +308,10 @@ namespace RCRU.Screens
                     else
                     {
                         uiContext.localSettings.currentSaveMode = SaveMode.OnlineJoin;
-                        ulong mask = 7919ul;
+                        ulong mask = UnlockCollection.GetMaskFor(false,
+                            game.gameStateManager.GameState.storyProgress.Act == 0,
+                            game.gameStateManager.GameState.storyProgress.wonAndResetStory,
+                            saveGame.unlocks.HasExclusiveKunioAndRiki);
                         SelectedCharacter selectedCharacter = saveGame.selectedCharacters[0];
 
                         if (!saveGame.unlocks.IsAvailable(selectedCharacter.characterType, mask))

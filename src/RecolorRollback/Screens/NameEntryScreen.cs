@@ -593,7 +593,7 @@ namespace RCRU.Screens
                             column--;
 
                         row = grid.rows - 1;
-                        column = Math.Min(grid.columns, column);
+                        column = Math.Min(grid.columns - 1, column);
                     }
 
                     if (row > 1 && column > grid.commandCol)
@@ -626,7 +626,7 @@ namespace RCRU.Screens
                             column--;
 
                         row = default(int);
-                        column = Math.Min(grid.columns, column);
+                        column = Math.Min(grid.columns - 1, column);
                     }
 
                     if (row > 1 && column > grid.commandCol)

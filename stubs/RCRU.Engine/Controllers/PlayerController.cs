@@ -44,7 +44,7 @@ namespace RCRU.Engine.Controllers
 
 		public bool TryAddXp(UpdateContext context, int amount, bool announce)
 		{
-			if (amount <= 0)
+			if (amount == 0)
 			{
 				return false;
 			}

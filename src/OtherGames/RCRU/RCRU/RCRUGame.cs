@@ -250,7 +250,7 @@ namespace RCRU
         {
             startTimeUTC = DateTime.UtcNow;
 
-            TargetElapsedTime = TimeSpan.FromTicks(666667); // Default ~60fps
+            TargetElapsedTime = TimeSpan.FromTicks(166667); // Default ~60fps
 
             gitHash = GetGitHash();
 

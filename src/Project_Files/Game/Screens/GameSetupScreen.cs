@@ -77,6 +77,7 @@ namespace RCRU.Screens
                     {
                         // Exit back to whatever screen
                         ExitToParentScreen(gameMenu);
+                        return true;
                     }
                     else
                     {

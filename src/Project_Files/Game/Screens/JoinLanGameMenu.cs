@@ -203,11 +203,13 @@ namespace RCRU.Screens
                 if (!parent.game.Connect(settings.playerName, joiningPlayerData, endpoint))
                 {
                     FailedToConnectMessage(definitions, parent.uiContext.localSettings.language, definitions.GetSingleString(Symbols.LAN, parent.uiContext.localSettings.language));
+                    return false;
                 }
             }
             else
             {
                 FailedToConnectMessage(definitions, parent.uiContext.localSettings.language, definitions.GetSingleString(Symbols.LAN, parent.uiContext.localSettings.language));
+                return false;
             }
             return true;
         }

@@ -359,6 +359,7 @@ namespace RCRU.Screens
 			{
 				var serverAddress = endpoint.ToString();
 				FailedToConnectMessage(game.definitions, parent.uiContext.localSettings.language, serverAddress);
+				connectionStartedAt = -1;
 			}
 		}
 

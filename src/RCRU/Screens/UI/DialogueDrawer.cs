@@ -175,7 +175,7 @@ namespace RCRU.Screens
                 }
 
                 int lineWidth = (int)drawContext.defaultFont.MeasureString(dialogue.line).X;
-                drawShift = new Point(camera.DisplayBounds.Width / 2 - lineWidth / 2 - (nameWidth + suffixWidth / 2), 0);
+                drawShift = new Point(camera.DisplayBounds.Width / 2 - lineWidth / 2 - (nameWidth + suffixWidth) / 2, 0);
             }
             else
             {

@@ -38,7 +38,7 @@ namespace RCRU.Screens.Modals
 				screen.ScreenManager.DismissModal();
 			}
 
-			return base.OnConfirm(localContext);
+			return base.OnCancel(localContext);
 		}
 	}
 }

@@ -30,6 +30,7 @@ namespace RCRU.Screens
 		}
 
 		FileSystemWatcher watcher;
+		volatile bool changed;
 
 		public List<ServerEntry> InitializeServerList(Definitions definitions, Language language)
 		{
@@ -46,21 +47,21 @@ namespace RCRU.Screens
 				watcher.EnableRaisingEvents = true;
 				watcher.Filter = "servers.txt";
 
-				watcher.NotifyFilter = NotifyFilters.LastWrite;
+				watcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
 
 				watcher.Created += (object sender, FileSystemEventArgs args) =>
 				{
-					InitializeServerList(definitions, language);
+					changed = true;
 				};
 
 				watcher.Changed += (object sender, FileSystemEventArgs args) =>
 				{
-					InitializeServerList(definitions, language);
+					changed = true;
 				};
 
 				watcher.Deleted += (object sender, FileSystemEventArgs args) =>
 				{
-					InitializeServerList(definitions, language);
+					changed = true;
 				};
 			}
 
@@ -69,7 +70,12 @@ namespace RCRU.Screens
 
 		public void UpdateServerList(Definitions definitions, Language language)
 		{
-
+			// the watcher's thread only marks the file changed: the list is read again here, on the thread that shows it
+			if (changed)
+			{
+				changed = false;
+				InitializeServerList(definitions, language);
+			}
 		}
 
 		public void Dispose()

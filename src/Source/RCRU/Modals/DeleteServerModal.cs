@@ -50,7 +50,7 @@ namespace RCRU.Screens.Modals
 		public override TransitionDirection OnCancel(IReadOnlyContext localContext)
 		{
 			screen.ScreenManager.DismissModal();
-			return base.OnConfirm(localContext);
+			return base.OnCancel(localContext);
 		}
 	}
 }

@@ -293,6 +293,7 @@ namespace RCRU.Screens
                 if (playerDowned[i] && !last)
                 {
                     coach.frame = 0;
+                    coach.tick = 0;
                 }
             }
 
@@ -1028,7 +1029,7 @@ namespace RCRU.Screens
 
                             if (item == null)
                             {
-                                return;
+                                continue;
                             }
                             this.DrawInventoryItem(item, gameState, slotStart + xPos, iy);
                             draw++;
@@ -1041,7 +1042,7 @@ namespace RCRU.Screens
                         var item = controller.GetInventoryItem(gameState.definitions, i);
                         if (item == null)
                         {
-                            return;
+                            continue;
                         }
                         this.DrawInventoryItem(item, gameState, slotStart + xPos, iy);
                     }
