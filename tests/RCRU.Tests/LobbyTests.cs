@@ -366,7 +366,7 @@ namespace RCRU.Tests
 				driver.Press(Keys.Down, Keys.Z);
 				Type(driver, "Spare\r127000000010\r"); // each group decimal, 010 too
 				driver.StepUntil(() => driver.Top<ManageServerScreen>() == null, 60);
-				Assert.Equal("127.0.0.1\tHome\n127.0.0.10\tSpare|Friends", saved().Replace("\r", ""));
+				Assert.Equal("127.0.0.1\tHome\n127.0.0.10\tSpare|Friends", saved());
 
 				// edit the first: a name that overwrites the old one from its start
 				driver.Press(Keys.Up, Keys.Z);
