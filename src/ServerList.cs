@@ -81,8 +81,9 @@ namespace RCRU.Configuration
 					list.Add(serverEntry1);
 				}
 			}
-			catch (IOException)
+			catch (IOException) when (!isReadOnly)
 			{
+				// a read-only list's caller keeps the servers it shows and reads the file again
 			}
 			if (!isReadOnly)
 			{

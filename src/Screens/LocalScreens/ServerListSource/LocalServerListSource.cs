@@ -36,9 +36,17 @@ namespace RCRU.Screens
 		{
 			list = list ?? new LocalServerList();
 
-			list.Clear();
-
-			list.AddRange(LocalServerList.Load(definitions, language, Symbol, true));
+			try
+			{
+				var loaded = LocalServerList.Load(definitions, language, Symbol, true);
+				list.Clear();
+				list.AddRange(loaded);
+			}
+			catch (IOException)
+			{
+				// servers.txt is still being written: keep the servers shown and read it again next frame
+				changed = true;
+			}
 
 			if (watcher == null)
 			{
