@@ -247,7 +247,9 @@ namespace RCRU.Tests
 				try
 				{
 					HostFromTheLobby(driver);
-					var setupMenu = ((MenuLevel)driver.game.gameStateManager.GameState.currentLevelBehaviour).gameMenu;
+					var level = (MenuLevel)driver.game.gameStateManager.GameState.currentLevelBehaviour;
+					driver.StepUntil(() => level.gameMenu != null, 300); // made on the room's first update
+					var setupMenu = level.gameMenu;
 					driver.Step(60);
 					driver.Press(Keys.X);
 					Assert.IsType<ExitToTitleModal>(StoryTests.Reach<PureLocalModalScreen>(driver).localHost.host);

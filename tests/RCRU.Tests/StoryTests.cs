@@ -22,12 +22,21 @@ namespace RCRU.Tests
 		internal static GameDriver StartAtTitle()
 		{
 			var driver = new GameDriver();
-			driver.game.IsFixedTimeStep = false;
-			driver.StepUntil(() => driver.Screens != null && driver.Top<LicensorScreen>() != null);
-			for (int i = 0; i < 40 && !(driver.Top<TitleScreen>() is TitleScreen t && Field<TitleScreen.TitleState>(t, "titleState") == TitleScreen.TitleState.Title); i++)
-				driver.Press(Keys.A);
-			Reach<TitleScreen>(driver);
-			return driver;
+			try
+			{
+				driver.StepUntil(() => driver.game.DidFinishLoading); // the splash steps at 60 frames a second, however long the loading takes
+				driver.game.IsFixedTimeStep = false;
+				driver.StepUntil(() => driver.Screens != null && driver.Top<LicensorScreen>() != null);
+				for (int i = 0; i < 40 && !(driver.Top<TitleScreen>() is TitleScreen t && Field<TitleScreen.TitleState>(t, "titleState") == TitleScreen.TitleState.Title); i++)
+					driver.Press(Keys.A);
+				Reach<TitleScreen>(driver);
+				return driver;
+			}
+			catch
+			{
+				driver.Dispose(); // a game left running beside the next test's game
+				throw;
+			}
 		}
 
 		internal static T Reach<T>(GameDriver driver) where T : GameScreen
