@@ -242,7 +242,7 @@ namespace RCRU
                         }
                         else
                         {
-                            if (flash && redFlash != false)
+                            if (flash && redFlash)
                             {
                                 fadeEffect.SetCustomPalette(fadeEffect.red, new Color(255, 56, 56, 160));
                             }

@@ -98,14 +98,14 @@ namespace RCRU
             {
                 switch (level.dropInStates[i])
                 {
-                    case 1: // remove:
+                    case DropInState.ReadyToDrop: // remove:
                         if (existingPlayers.Count > 1) gameStateManager.LocalRemovePlayer(i);
                         uiContext.audioPlayer.PlayCueGlobal(CueName.NavNegativeSound);
-                        level.dropInStates[i] = 0;
+                        level.dropInStates[i] = DropInState.None;
                         if (existingPlayers.Count > 1) level.PlayerDidLeave(gameStateManager.updateContext, i);
                         break;
 
-                    case 2: // add
+                    case DropInState.ReadyToJoin: // add
                         if (localSettings.currentSave != null && existingPlayers[i] == null)
                         {
                             UnlockCollection collection = localSettings.currentSave.unlocks;
@@ -117,7 +117,7 @@ namespace RCRU
                             SelectedCharacter selectedCharacter = new SelectedCharacter(character);
                             gameStateManager.LocalRemovePlayer(i);
                             gameStateManager.LocalAddPlayer(i, collection, selectedCharacter.characterType, (int)selectedCharacter.skinIndex);
-                            level.dropInStates[i] = 0;
+                            level.dropInStates[i] = DropInState.None;
 
                             // fix up the round-mode restrictions under the hood :/
                             if (level.gameMenu != null)
@@ -477,7 +477,7 @@ namespace RCRU
             {
 
                 GalaxyID pSenderIdOut = new GalaxyID();
-                byte[] encodedMessage = new byte[90];
+                byte[] encodedMessage = new byte[galaxy_maxMessageEncodedLength];
 
 
                 GalaxyInstance.Matchmaking().GetLobbyMessage(lobbyID, messageID, ref pSenderIdOut, ref encodedMessage, (uint)encodedMessage.Length);
@@ -520,7 +520,7 @@ namespace RCRU
                                 network.Log("While joining, recieved endpoints: " + externalEndpoint + ", " + internalEndpoint);
 
                                 // should be 2 (probably, local IPs could mix up, but that doesn't matter)
-                                bool wantPunchAgain = (galaxy_joinEndpoints.Count + 2) > 8; // we're about to go over the limit
+                                bool wantPunchAgain = (galaxy_joinEndpoints.Count + 2) > galaxy_maxJoinEndpoints; // we're about to go over the limit
                                 if (wantPunchAgain)
                                 {
                                     network.Log("Too many endpoints!");
@@ -547,13 +547,13 @@ namespace RCRU
                         // client app recieves from host, and if it is directed at our galaxy id, uses it to connect to the game.
                         if (galaxy_joinPending)
                         {
-                            ulong steamID = br.ReadUInt64();
+                            ulong userID = br.ReadUInt64();
                             int token = br.ReadInt32();
                             ulong localID = GalaxyInstance.User().GetGalaxyID().ToUint64();
-                            if (steamID == localID)
+                            if (userID == localID)
                             {
                                 // got it!
-                                network.Log("Received token: " + steamID + ", " + token);
+                                network.Log("Received token: " + userID + ", " + token);
 
                                 if (!network.IsApplicationConnected)
                                 {

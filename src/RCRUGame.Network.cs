@@ -106,47 +106,47 @@ namespace RCRU
 			IntPtr retval = Win32.CallWindowProc(originalWndProc, hWnd, msg, wParam, lParam);
 			switch (msg)
 			{
-				case 0x0024: // minmax
+				case Win32.WM_GETMINMAXINFO: // minmax
 					{
 						Win32.RECT r = new Win32.RECT(0, 0, 360, 224);
-						uint _style = Win32.GetWindowLong(Window.Handle, -16), _exStyle = Win32.GetWindowLong(Window.Handle, -20);
+						uint _style = Win32.GetWindowLong(Window.Handle, Win32.GWL_STYLE), _exStyle = Win32.GetWindowLong(Window.Handle, Win32.GWL_EXSTYLE);
 						Win32.AdjustWindowRectEx(ref r, _style, false, _exStyle);
 						Win32.MINMAXINFO* mmi = (Win32.MINMAXINFO*)lParam;
 						mmi->ptMinTrackSize.X = r.right - r.left;
 						mmi->ptMinTrackSize.Y = r.bottom - r.top;
 					}
 					break;
-				case 0x87: // get dialog code: want all keys
-					retval = (IntPtr)((int)retval | 0x4);
+				case Win32.WM_GETDLGCODE: // get dialog code: want all keys
+					retval = (IntPtr)((int)retval | Win32.DLGC_WANTALLKEYS);
 					break;
-				case 0x51: // input language change
+				case Win32.WM_INPUTLANGCHANGE: // input language change
 					Win32.ImmAssociateContext(hWnd, hIMC);
 					retval = (IntPtr)1;
 					break;
-				case 0x100: // keydown
+				case Win32.WM_KEYDOWN: // keydown
 					switch ((int)wParam)
 					{
 						// Edit
-						case 33: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.PageUp); break;
-						case 34: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.PageDown); break;
-						case 35: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.End); break;
-						case 36: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.Home); break;
-						case 37: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowLeft); break;
-						case 38: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowUp); break;
-						case 39: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowRight); break;
-						case 40: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowDown); break;
-						case 45: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.Insert); break;
-						case 46: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.Delete); break;
+						case Win32.VK_PRIOR: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.PageUp); break;
+						case Win32.VK_NEXT: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.PageDown); break;
+						case Win32.VK_END: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.End); break;
+						case Win32.VK_HOME: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.Home); break;
+						case Win32.VK_LEFT: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowLeft); break;
+						case Win32.VK_UP: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowUp); break;
+						case Win32.VK_RIGHT: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowRight); break;
+						case Win32.VK_DOWN: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.ArrowDown); break;
+						case Win32.VK_INSERT: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.Insert); break;
+						case Win32.VK_DELETE: Common.GlobalInput.Input.EnqueueCharacter(SignalChar.Delete); break;
 					}
 					break;
-				case 0x102: // char
+				case Win32.WM_CHAR: // char
 					if (((int)lParam & (1 << 29)) == 0)
 					{
 						Common.GlobalInput.Input.EnqueueCharacter(unchecked((char)(int)wParam));
 						retval = IntPtr.Zero;
 					}
 					break;
-				case 0x0281: // IME set context
+				case Win32.WM_IME_SETCONTEXT: // IME set context
 					if ((int)wParam == 1)
 						Win32.ImmAssociateContext(hWnd, hIMC);
 					break;
@@ -169,7 +169,7 @@ namespace RCRU
 				return;
 			}
 			customWndProcKeepAlive = CustomWndProc;
-			originalWndProc = (IntPtr)Win32.SetWindowLong(Window.Handle, -4, (int)Marshal.GetFunctionPointerForDelegate(customWndProcKeepAlive));
+			originalWndProc = (IntPtr)Win32.SetWindowLong(Window.Handle, Win32.GWL_WNDPROC, (int)Marshal.GetFunctionPointerForDelegate(customWndProcKeepAlive));
 			hIMC = Win32.ImmGetContext(Window.Handle);
 		}
 
@@ -516,14 +516,14 @@ namespace RCRU
 		private void DrawRainFall()
 		{
 			var rainFrame = rainfallPlayer.animation.cachedBounds; // should be all equal bounds, just yanked a choice one
-			var drainBounds = gameCamera.WorldZeroBounds;
-			var startX = drainBounds.X % rainFrame.Width;
+			var cameraBounds = gameCamera.WorldZeroBounds;
+			var startX = cameraBounds.X % rainFrame.Width;
 			if (startX < 0) startX += rainFrame.Width;
-			var startY = drainBounds.Y % rainFrame.Height;
+			var startY = cameraBounds.Y % rainFrame.Height;
 			if (startY < 0) startY += rainFrame.Height;
 
-			for (int y = drainBounds.Y - startY; y < drainBounds.WorldTop() + rainFrame.Height; y += rainFrame.Height)
-				for (int x = drainBounds.X - startX; x < drainBounds.Right + rainFrame.Width; x += rainFrame.Width)
+			for (int y = cameraBounds.Y - startY; y < cameraBounds.WorldTop() + rainFrame.Height; y += rainFrame.Height)
+				for (int x = cameraBounds.X - startX; x < cameraBounds.Right + rainFrame.Width; x += rainFrame.Width)
 					rainfallPlayer.CurrentFrame.Draw(drawContext, new Position(x - rainFrame.startX, y - rainFrame.startY, 0), false);
 		}
 
@@ -701,10 +701,9 @@ namespace RCRU
 
 		private static void MaybeSendDesyncDumps(String path)
 		{
-			WaitCallback callback = null;
 			if (SteamIntegration.Available)
 			{
-				if (callback == null) callback = state =>
+				ThreadPool.QueueUserWorkItem(state =>
 				{
 					try
 					{
@@ -720,8 +719,7 @@ namespace RCRU
 					}
 					catch { }
 					return;
-				};
-				ThreadPool.QueueUserWorkItem(callback);
+				});
 			}
 		}
 
@@ -730,9 +728,9 @@ namespace RCRU
 			Reset();
 
 			screenManager.RemoveAllScreens();
-			var touchy = new TitleScreen(uiContext, localUpdateContext, this, TitleScreen.TitleState.Title);
-			touchy.SetToTitleTransitioned();
-			screenManager.AddScreen(touchy, null);
+			var titleScreen = new TitleScreen(uiContext, localUpdateContext, this, TitleScreen.TitleState.Title);
+			titleScreen.SetToTitleTransitioned();
+			screenManager.AddScreen(titleScreen, null);
 			didJustExitGame = true;
 		}
 

@@ -358,7 +358,7 @@ namespace RCRU
 
                         network.Log("While joining, recieved endpoints: " + hostEndpoint + ", " + ipEndpoint);
 
-                        bool invalid = steam_joinEndpoints.Count + 2 > 8;
+                        bool invalid = steam_joinEndpoints.Count + 2 > steam_maxJoinEndpoints;
 
                         if (invalid)
                         {
@@ -511,9 +511,9 @@ namespace RCRU
 
         SteamMatchmaking.SetLobbyData(steam_lobbyId, "data", Convert.ToBase64String(steam_gameDataWorking));
 
-        byte[] _ = steam_gameDataPrevious;
+        byte[] temp = steam_gameDataPrevious;
         steam_gameDataPrevious = steam_gameDataWorking;
-        steam_gameDataWorking = _;
+        steam_gameDataWorking = temp;
     }
 
     #endregion

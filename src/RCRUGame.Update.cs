@@ -161,8 +161,7 @@ namespace RCRU
 
                 for (int j = 0; j < updateFrequency; j++)
                 {
-                    MultiInputState i = input;
-                    gameStateManager.Update(i, true);
+                    gameStateManager.Update(input, true);
                 }
             }
 
