@@ -192,11 +192,11 @@ namespace RCRU.Screens
                 {
                     // Combo display ticks
                     var controller = (PlayerController)actor.controller;
-                    byte std = controller.comboHitCounter;
-                    if (std >= 2)
+                    byte comboHits = controller.comboHitCounter;
+                    if (comboHits >= 2)
                     {
                         this.comboDisplayTicks[i] = 90;
-                        this.lastComboHits[i] = std;
+                        this.lastComboHits[i] = comboHits;
                     }
                     if (this.comboDisplayTicks[i] > 0)
                     {
@@ -561,10 +561,10 @@ namespace RCRU.Screens
                     break;
                 case WantedLevel.Warning:
                     Position p = clockPosition + new Position(11, 0);
-                    int str = warningTimer / 60;
-                    int str1 = (str / 10) % 10, str2 = str % 10;
-                    DrawContext.definitions.damageNumbers[str1].Draw(DrawContext, p + new Position(-2, 6), false, NESColors.Gray);
-                    DrawContext.definitions.damageNumbers[str2].Draw(DrawContext, p + new Position(3, 6), false, NESColors.Gray);
+                    int sec = warningTimer / 60;
+                    int sec1 = (sec / 10) % 10, sec2 = sec % 10;
+                    DrawContext.definitions.damageNumbers[sec1].Draw(DrawContext, p + new Position(-2, 6), false, NESColors.Gray);
+                    DrawContext.definitions.damageNumbers[sec2].Draw(DrawContext, p + new Position(3, 6), false, NESColors.Gray);
                     this.Draw(wantedWarning.Frames[0], p);
                     break;
 
@@ -753,7 +753,7 @@ namespace RCRU.Screens
             if (timeRemaining != null)
             {
                 // Skip if negative.
-                if (timeRemaining < 0d)
+                if (timeRemaining < 0)
                 {
                     return;
                 }
@@ -1065,41 +1065,40 @@ namespace RCRU.Screens
             if (comboDisplayTicks[slotIndex] > 0)
             {
                 var cp = new Position(-252 + slotStart - 5, iy - 28);
-                var final = Math.Min(99, (int)lastComboHits[slotIndex]);
+                var comboHits = Math.Min(99, (int)lastComboHits[slotIndex]);
 
-                var num = final;
-                if (num < 10)
+                if (comboHits < 10)
                 {
-                    var onea = num > 9 ? num - 10 : num;
-                    onea %= 10;
-                    Draw(comboNumbers[onea].CurrentFrame, cp);
+                    var ones = comboHits > 9 ? comboHits - 10 : comboHits;
+                    ones %= 10;
+                    Draw(comboNumbers[ones].CurrentFrame, cp);
                     cp.X += 9 + 3;
                 }
-                else if (num < 100)
+                else if (comboHits < 100)
                 {
-                    var oneb = num > 9 ? num - 10 : num;
-                    while (oneb > 9)
+                    var ones = comboHits > 9 ? comboHits - 10 : comboHits;
+                    while (ones > 9)
                     {
-                        oneb -= 10;
+                        ones -= 10;
                     }
 
-                    var twoa = num /= 10;
-                    twoa = twoa > 9 ? twoa - 10 : twoa;
+                    var tens = comboHits /= 10;
+                    tens = tens > 9 ? tens - 10 : tens;
 
                     var offset = 3;
-                    if (twoa == 1)
+                    if (tens == 1)
                     {
                         offset -= 3;
                     }
-                    Draw(comboNumbers[twoa].CurrentFrame, cp);
+                    Draw(comboNumbers[tens].CurrentFrame, cp);
                     cp.X += 9 + offset;
 
                     offset = 3;
-                    if (oneb == 1)
+                    if (ones == 1)
                     {
                         offset += 2;
                     }
-                    Draw(comboNumbers[oneb].CurrentFrame, cp);
+                    Draw(comboNumbers[ones].CurrentFrame, cp);
                     cp.X += 9 + offset;
                 }
 
@@ -1207,7 +1206,7 @@ namespace RCRU.Screens
             // Detect pause button press on each player.
             if (!this.IsExiting)
             {
-                var pi = default(PeerInfo);
+                PeerInfo pi = null;
                 if (game.IsNetworkGame)
                 {
                     pi = this.game.network.LocalPeerInfo;
@@ -1276,7 +1275,6 @@ namespace RCRU.Screens
                         this.game.gameStateManager.GameState.storyProgress.wonAndResetStory,
                         this.dropInSource.HasExclusiveKunioAndRiki
                     );
-                    var updateContext = this.game.gameStateManager.updateContext;
                     if (dropInSelection[i].Valid && (mask & dropInSelection[i].characterType.GetUnlockBit()) == 0)
                     {
                         dropInSelection[i] = new SelectedCharacter(dropInSource.GetRandomAvailable(dropInRandom, mask));
@@ -1329,11 +1327,11 @@ namespace RCRU.Screens
                 {
                     var hero = dropInSource.GetHeroIfUnlockedAndHasData(dropInSelection[i].characterType);
                     var level = hero == null ? 1 : hero.Level;
-                    var cur = uiContext.loc.GetSingleString(Symbols.Level) + " " + level;
-                    DrawText(uiContext.defaultFont, cur, new Position(-252 + 82 * (i + 1) + 24, iy + 22 - 6), NESColors.Jasmine);
+                    var levelText = uiContext.loc.GetSingleString(Symbols.Level) + " " + level;
+                    DrawText(uiContext.defaultFont, levelText, new Position(-252 + 82 * (i + 1) + 24, iy + 22 - 6), NESColors.Jasmine);
                 }
-                var cur2 = game.gameStateManager.GameState.GetCustomName(dropInSelection[i].characterType);
-                DrawText(uiContext.defaultFont, cur2, new Position(-252 + 82 * (i + 1) + 24, iy + 12 - 6));
+                var customName = game.gameStateManager.GameState.GetCustomName(dropInSelection[i].characterType);
+                DrawText(uiContext.defaultFont, customName, new Position(-252 + 82 * (i + 1) + 24, iy + 12 - 6));
             }
             else
             {

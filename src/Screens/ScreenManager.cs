@@ -237,7 +237,7 @@ namespace RCRU.Screens
 								)
 								;
 
-							CharacterSelectScreen charSelScreen; charSelScreen = screen as CharacterSelectScreen;
+							CharacterSelectScreen charSelScreen = screen as CharacterSelectScreen;
 							if(charSelScreen != null)
 							{
 								if(charSelScreen.GameType == GameType.Arena)
@@ -261,7 +261,7 @@ namespace RCRU.Screens
 							menuCamera.WorldTarget = Position.Zero;
 
 
-							LocalScreen ls; ls = screen as LocalScreen;
+							LocalScreen ls = screen as LocalScreen;
 							fadeLevel = (ls != null) ? (ls.fadeLevel) : 0;
 
 							if (screen.IsExiting && screen.ScreenTransition != ScreenTransition.Hidden)
@@ -507,7 +507,7 @@ namespace RCRU.Screens
 		{
 			foreach (GameScreen screen in screens)
 			{
-				LocalScreen ls; ls = screen as LocalScreen;
+				LocalScreen ls = screen as LocalScreen;
 				if(ls != null && ls.IsAPureLocalScreen)
 				{
 					return ls;

@@ -12,7 +12,7 @@ namespace RCRU.Screens
     public class DialogueLine
     {
         public int targetLength;
-        public int key;
+        public int lastTappedLength;
         public StringBuilder sourceBuffer = new StringBuilder();
     }
 
@@ -225,7 +225,7 @@ namespace RCRU.Screens
 
         private static void Tap(IAudioPlayer audioPlayer, DialogueLine line, int length, bool audible)
         {
-            if (length == line.key || line.sourceBuffer.Length == 0)
+            if (length == line.lastTappedLength || line.sourceBuffer.Length == 0)
             {
                 return;
             }
@@ -239,7 +239,7 @@ namespace RCRU.Screens
                 }
             }
 
-            line.key = length;
+            line.lastTappedLength = length;
         }
 
         public void Clear()
