@@ -72,13 +72,13 @@ namespace RCRU.Configuration
 					{
 						continue;
 					}
-					ServerEntry serverEntry1 = new ServerEntry(definitions, language);
-					serverEntry1.host = cells[0];
+					ServerEntry serverEntry = new ServerEntry(definitions, language);
+					serverEntry.host = cells[0];
 					if (cells.Length > 1)
 					{
-						serverEntry1.friendlyName = cells[1];
+						serverEntry.friendlyName = cells[1];
 					}
-					list.Add(serverEntry1);
+					list.Add(serverEntry);
 				}
 			}
 			catch (IOException) when (!isReadOnly)

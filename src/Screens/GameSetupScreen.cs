@@ -48,10 +48,10 @@ namespace RCRU.Screens
             }
 
             // Get an extra bit of input priority so we can pop out of the warning
-            var cgsm = localGameMenu.host as GameSetupMenu;
-            if (cgsm != null && cgsm.warningModal.playerIndex > -1)
+            var setupMenu = localGameMenu.host as GameSetupMenu;
+            if (setupMenu != null && setupMenu.warningModal.playerIndex > -1)
             {
-                cgsm.warningModal.HandleInput(localContext, localContext.Definitions, uiContext.audioPlayer, uiContext.loc);
+                setupMenu.warningModal.HandleInput(localContext, localContext.Definitions, uiContext.audioPlayer, uiContext.loc);
                 return;
             }
 

@@ -249,7 +249,6 @@ namespace RCRU.Screens
             }
             var dialogueManager = parent.dialogueManager;
             dialogueManager.Clear();
-            string firstDialogue = line;
             dialogueManager.Add(new Dialogue
             {
                 actor = null,
@@ -257,7 +256,7 @@ namespace RCRU.Screens
                 addQuotes = false,
                 expires = true,
                 ignoreIfLineLastSpoken = false,
-                line = firstDialogue,
+                line = line,
                 name = null,
                 nameIsInLine = false,
                 suffix = null

@@ -203,14 +203,14 @@ namespace RCRU.Screens
 			if (SteamIntegration.Available)
 			{
 				var joinMenu = localGameMenu.host as JoinInternetGameMenu;
-				if ((Object) localGameMenu.host is JoinInternetGameMenu && joinMenu.Working)
+				if (localGameMenu.host is JoinInternetGameMenu && joinMenu.Working)
 				{
 					searching = uiContext.loc.GetSingleString(Symbols.SearchingForGames);
 					Draw(spinner.CurrentFrame, new Position(20, 35, 0));
 					DrawText(uiContext.defaultFont, searching, new Position(44, 46, 0));
 				}
 
-				if ((Object)localGameMenu.host is LobbyScreen && localGameMenu.itemIndex == 0 && joinGameType == NetworkGameType.SteamOrGalaxyPublic)
+				if (localGameMenu.host is LobbyScreen && localGameMenu.itemIndex == 0 && joinGameType == NetworkGameType.SteamOrGalaxyPublic)
 				{
 					var numberOfLobbies = 0;
 					numberOfLobbies += publicLobbies.Results.Count;
@@ -232,7 +232,7 @@ namespace RCRU.Screens
 				}
 			}
 
-			if (discovery != null && (Object) localGameMenu.host is LobbyScreen && localGameMenu.itemIndex == 0 && joinGameType == NetworkGameType.LanOnly)
+			if (discovery != null && localGameMenu.host is LobbyScreen && localGameMenu.itemIndex == 0 && joinGameType == NetworkGameType.LanOnly)
 			{
 				switch (discovery.Count)
 				{
@@ -283,10 +283,10 @@ namespace RCRU.Screens
 			var drawPosition = itemPosition;
 			drawPosition.Y -= 49;
 			drawPosition.X += 150;
-			var a = 150;
+			var top = 150;
 
 			if (itemIndex % 2 == 0)
-				dc.DrawFilledRectangle(new Vector2(-180, -a + 1 + itemIndex * 13), new Vector2(360, 12), AlternateLine);
+				dc.DrawFilledRectangle(new Vector2(-180, -top + 1 + itemIndex * 13), new Vector2(360, 12), AlternateLine);
 
 			var lineColor = Color.White;
 			string str;
@@ -300,22 +300,22 @@ namespace RCRU.Screens
 					drawContext.DrawString(drawContext.defaultFont, str, drawAt.ToDisplay, lineColor);
 					drawAt.X += (int)dc.defaultFont.MeasureString(str).X + (spaceWidth * 2);
 
-					var tempCaretPos = drawAt;
+					var leftCaretPos = drawAt;
 					str = ResolveJoinGameString(dc, language, joinGameType);
 					drawContext.DrawString(drawContext.defaultFont, str, drawAt.ToDisplay, NESColors.Jasmine);
 					drawAt.X += (int)dc.defaultFont.MeasureString(str).X;
-					var tempCaretPos2 = drawAt;
+					var rightCaretPos = drawAt;
 
 					drawAt.X += spaceWidth * 2;
 					str = dc.definitions.GetSingleString(Symbols.Game, language);
 					drawContext.DrawString(drawContext.defaultFont, str, drawAt.ToDisplay, lineColor);
 
-					tempCaretPos.Y -= 11;
-					tempCaretPos.X -= 3;
-					caret.CurrentFrame.Draw(dc, tempCaretPos, true, NESColors.Jasmine);
-					tempCaretPos2.Y -= 11;
-					tempCaretPos2.X += 1;
-					caret.CurrentFrame.Draw(dc, tempCaretPos2, false, NESColors.Jasmine);
+					leftCaretPos.Y -= 11;
+					leftCaretPos.X -= 3;
+					caret.CurrentFrame.Draw(dc, leftCaretPos, true, NESColors.Jasmine);
+					rightCaretPos.Y -= 11;
+					rightCaretPos.X += 1;
+					caret.CurrentFrame.Draw(dc, rightCaretPos, false, NESColors.Jasmine);
 					break;
 				}
 				case 1:
@@ -327,22 +327,22 @@ namespace RCRU.Screens
 					drawContext.DrawString(drawContext.defaultFont, str, drawAt.ToDisplay, lineColor);
 					drawAt.X += (int)dc.defaultFont.MeasureString(str).X + (spaceWidth * 2);
                     
-					var tempCaretPos = drawAt;
+					var leftCaretPos = drawAt;
 					str = ResolveHostGameString(dc, language, hostGameType);
 					drawContext.DrawString(drawContext.defaultFont, str, drawAt.ToDisplay, NESColors.Jasmine);
 					drawAt.X += (int)dc.defaultFont.MeasureString(str).X;
-					var tempCaretPos2 = drawAt;
+					var rightCaretPos = drawAt;
 
 					drawAt.X += spaceWidth * 2;
 					str = dc.definitions.GetSingleString(Symbols.Game, language);
 					drawContext.DrawString(drawContext.defaultFont, str, drawAt.ToDisplay, lineColor);
 
-					tempCaretPos.Y -= 11;
-					tempCaretPos.X -= 3;
-					caret.CurrentFrame.Draw(dc, tempCaretPos, true, NESColors.Jasmine);
-					tempCaretPos2.Y -= 11;
-					tempCaretPos2.X += 1;
-					caret.CurrentFrame.Draw(dc, tempCaretPos2, false, NESColors.Jasmine);
+					leftCaretPos.Y -= 11;
+					leftCaretPos.X -= 3;
+					caret.CurrentFrame.Draw(dc, leftCaretPos, true, NESColors.Jasmine);
+					rightCaretPos.Y -= 11;
+					rightCaretPos.X += 1;
+					caret.CurrentFrame.Draw(dc, rightCaretPos, false, NESColors.Jasmine);
 					break;
 				}
 				case 2:

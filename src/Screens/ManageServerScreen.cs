@@ -127,15 +127,15 @@ namespace RCRU.Screens
                 CustomDrawContext.Alignment.Center,
                 NESColors.ColumbiaBlue);
 
-            var t = new Position(-125 + 8, 128, 0);
+            var labelPos = new Position(-125 + 8, 128, 0);
 
             // Name:
             var nameStr = this.uiContext.loc.GetSingleString(Symbols.Name);
-            this.DrawText(this.uiContext.defaultFont, nameStr + ":", t, NESColors.Silver);
+            this.DrawText(this.uiContext.defaultFont, nameStr + ":", labelPos, NESColors.Silver);
 
             // Host:
             nameStr = this.uiContext.loc.GetSingleString(Symbols.Host);
-            this.DrawText(this.uiContext.defaultFont, nameStr + ":", new Position(t.X, t.Y - 16, 0), NESColors.Silver);
+            this.DrawText(this.uiContext.defaultFont, nameStr + ":", new Position(labelPos.X, labelPos.Y - 16, 0), NESColors.Silver);
 
             for (var i = 0; i < this.friendlyName.Length; i++)
             {
@@ -175,9 +175,9 @@ namespace RCRU.Screens
 
             for (var i = 0; i < 15; i++)
             {
-                var space = (this.host[i] == DotChar);
+                var isDot = (this.host[i] == DotChar);
 
-                if (space == false)
+                if (isDot == false)
                 {
                     if (this.dashIndex == i && this.serverLine != ServerLine.FriendlyName)
                     {
@@ -210,7 +210,7 @@ namespace RCRU.Screens
             while ((chr = GlobalInput.Input.GetNextCharacter()) != '\0')
             {
                 var maxChars = this.GetMaxChars();
-                var handopts = this.GetTextBuffer();
+                var textBuffer = this.GetTextBuffer();
                 if (chr == 27)
                 {
                     this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavNegativeSound);
@@ -218,7 +218,7 @@ namespace RCRU.Screens
                     OnFinished();
                 }
 
-                if (chr == 18 || chr == 16 || chr == '\t')
+                if (chr == GlobalInput.SignalChar.ArrowDown || chr == GlobalInput.SignalChar.ArrowUp || chr == '\t')
                 {
                     this.dashIndex = 0;
 
@@ -293,20 +293,20 @@ namespace RCRU.Screens
                             throw new ArgumentOutOfRangeException();
                     }
                 }
-                else if (chr == 15)
+                else if (chr == GlobalInput.SignalChar.ArrowLeft)
                 {
                     this.dashIndex--;
-                    if (this.dashIndex > 0 && handopts == this.host && handopts[this.dashIndex] == DotChar)
+                    if (this.dashIndex > 0 && textBuffer == this.host && textBuffer[this.dashIndex] == DotChar)
                         this.dashIndex--;
                     if (this.dashIndex < 0)
                         this.dashIndex = 0;
                     this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavPositiveSound);
                     return;
                 }
-                else if (chr == 17)
+                else if (chr == GlobalInput.SignalChar.ArrowRight)
                 {
                     this.dashIndex++;
-                    if (this.dashIndex < maxChars && handopts == this.host && handopts[this.dashIndex] == DotChar)
+                    if (this.dashIndex < maxChars && textBuffer == this.host && textBuffer[this.dashIndex] == DotChar)
                         this.dashIndex++;
                     if (this.dashIndex >= maxChars)
                         this.dashIndex = maxChars - 1;
@@ -315,48 +315,48 @@ namespace RCRU.Screens
                 }
                 else if (chr == 8)
                 {
-                    if (this.dashIndex < maxChars - 1 || handopts[this.dashIndex] == SpaceChar)
+                    if (this.dashIndex < maxChars - 1 || textBuffer[this.dashIndex] == SpaceChar)
                         this.dashIndex--;
-                    if (handopts == this.host && this.dashIndex > 0 && handopts[this.dashIndex] == DotChar)
+                    if (textBuffer == this.host && this.dashIndex > 0 && textBuffer[this.dashIndex] == DotChar)
                         this.dashIndex--;
                     if (this.dashIndex < 0)
                         this.dashIndex = 0;
-                    handopts[this.dashIndex] = SpaceChar;
+                    textBuffer[this.dashIndex] = SpaceChar;
                     this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavNegativeSound);
                     return;
                 }
-                else if (chr == 14)
+                else if (chr == GlobalInput.SignalChar.Home)
                 {
                     this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavPositiveSound);
                     this.dashIndex = 0;
                 }
-                else if (chr == 24)
+                else if (chr == GlobalInput.SignalChar.Delete)
                 {
-                    if (this.dashIndex == handopts.Length - 1)
+                    if (this.dashIndex == textBuffer.Length - 1)
                     {
-                        handopts[this.dashIndex] = SpaceChar;
+                        textBuffer[this.dashIndex] = SpaceChar;
                     }
                     else
                     {
-                        for (var i = this.dashIndex; i < handopts.Length - 1; i++)
+                        for (var i = this.dashIndex; i < textBuffer.Length - 1; i++)
                         {
-                            var charr = handopts[i + 1];
-                            if (handopts == this.host && handopts[i] == DotChar)
+                            var nextChar = textBuffer[i + 1];
+                            if (textBuffer == this.host && textBuffer[i] == DotChar)
                                 continue;
 
-                            if (handopts == this.host && charr == DotChar)
-                                handopts[i] = handopts[i + 2];
+                            if (textBuffer == this.host && nextChar == DotChar)
+                                textBuffer[i] = textBuffer[i + 2];
                             else
-                                handopts[i] = charr;
+                                textBuffer[i] = nextChar;
                         }
 
-                        handopts[handopts.Length - 1] = SpaceChar;
+                        textBuffer[textBuffer.Length - 1] = SpaceChar;
                     }
                     this.uiContext.audioPlayer.PlayCueGlobal(CueName.NavNegativeSound);
                 }
                 else if (chr >= 32)
                 {
-                    if (handopts == this.host)
+                    if (textBuffer == this.host)
                     {
                         if (IsDigit(chr) == false)
                         {
@@ -373,9 +373,9 @@ namespace RCRU.Screens
                         }
                     }
                     
-                    handopts[this.dashIndex] = chr;
+                    textBuffer[this.dashIndex] = chr;
                     this.dashIndex++;
-                    if (handopts == this.host && this.dashIndex < maxChars && handopts[this.dashIndex] == DotChar)
+                    if (textBuffer == this.host && this.dashIndex < maxChars && textBuffer[this.dashIndex] == DotChar)
                         this.dashIndex++;
                     if (this.dashIndex >= maxChars)
                         this.dashIndex = maxChars - 1;

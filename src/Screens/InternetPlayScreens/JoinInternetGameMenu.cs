@@ -38,8 +38,8 @@ namespace RCRU.Screens
 			foreach (var source in listSources)
 			{
 				var sourceName = ui.definitions.GetSingleString(source.Symbol, ui.localSettings.language);
-				var ret = source.InitializeServerList(ui.definitions, ui.localSettings.language);
-				serverLists.Add(sourceName, ret);
+				var serverList = source.InitializeServerList(ui.definitions, ui.localSettings.language);
+				serverLists.Add(sourceName, serverList);
 			}
 
 			this.gameMenu = gameMenu;
@@ -63,7 +63,7 @@ namespace RCRU.Screens
 			foreach (var source in listSources)
 				source.UpdateServerList(definitions, context.Language);
 
-			bool valid = false;
+			bool invalidSelection = false;
 			var total = GetCount(definitions);
 
 			for (var i = 0; i < total; i++)
@@ -73,13 +73,13 @@ namespace RCRU.Screens
 					var title = GetServerOrHeader(i, out var entry, out var empty);
 					if ((title != null && entry == null) || entry == null)
 					{
-						valid = true;
+						invalidSelection = true;
 						break;
 					}
 				}
 			}
 
-			if (valid)
+			if (invalidSelection)
 			{
 				for (var i = 0; i < total; i++)
 				{
@@ -240,8 +240,8 @@ namespace RCRU.Screens
 
 				ret.X = (int)actualDrawnAt.X - 5;
 
-				var rect2 = new Rectangle(sidePadding + 162, -top, hostWidth, 12);
-				drawContext.DrawAlignedString(drawContext.defaultFont, entry.host, rect2, Engine.CustomDrawContext.Alignment.Left, NESColors.Silver, false);
+				var hostRect = new Rectangle(sidePadding + 162, -top, hostWidth, 12);
+				drawContext.DrawAlignedString(drawContext.defaultFont, entry.host, hostRect, Engine.CustomDrawContext.Alignment.Left, NESColors.Silver, false);
 			}
 			else
 			{
