@@ -81,8 +81,8 @@ namespace RCRU.Screens
 
         private int walkedLeft;
         private PlayerState playerState = PlayerState.WalkOn;
-        private YesState? yesState = default(YesState?);
-        private NoState? noState = default(NoState?);
+        private YesState? yesState = null;
+        private NoState? noState = null;
         private Position position = default(Position);
 
         public NameEntryScreen(UIContext uiContext, RCRUGame game, PlayerIndex playerIndex, RCRUGameState gameStateToStoreNames, CharacterType characterTypeToStoreNameFor, AnimationSet animationSet, LocalScreen parent) : base(uiContext, game)
@@ -200,7 +200,7 @@ namespace RCRU.Screens
                             break;
 
                         player.SetWithoutRestart(stand);
-                        yesState = default(YesState?);
+                        yesState = null;
                         break;
                     case YesState.Start:
                         player.SetWithoutRestart(yes);
@@ -226,7 +226,7 @@ namespace RCRU.Screens
                             break;
 
                         player.SetWithoutRestart(stand);
-                        noState = default(NoState?);
+                        noState = null;
                         break;
                     case NoState.Start:
                         player.SetWithoutRestart(no);
@@ -275,7 +275,7 @@ namespace RCRU.Screens
             var lY = gridPosition.Y;
 
             // Line up the diacritic correctly.
-            var test = name[dashIndex] == 0 ? name[Math.Max(0, dashIndex - 1)] : name[dashIndex];
+            var currentLetter = name[dashIndex] == 0 ? name[Math.Max(0, dashIndex - 1)] : name[dashIndex];
 
             for (var column = 0; column < grid.columns; column++)
             {
@@ -287,12 +287,12 @@ namespace RCRU.Screens
                     // Special cases for Hirigana.
                     if (grid == Hirigana)
                     {
-                        if (row == 0 && column == 22 && !CharacterGrid.CanAddDiacriticBankOne(test))
+                        if (row == 0 && column == 22 && !CharacterGrid.CanAddDiacriticBankOne(currentLetter))
                         {
                             color = NESColors.Silver;
                         }
 
-                        if (row == 0 && column == 24 && !CharacterGrid.CanAddDiacriticBankTwo(test))
+                        if (row == 0 && column == 24 && !CharacterGrid.CanAddDiacriticBankTwo(currentLetter))
                         {
                             color = NESColors.Silver;
                         }
@@ -370,9 +370,7 @@ namespace RCRU.Screens
             var size = uiContext.defaultFont.MeasureString(text);
             var center = (int)(4f - size.X / 2f);
 
-            var drawPos = new Position(x + lineSpacingX * c + center, y - lineSpacingY * r, 0);
-
-            return drawPos;
+            return new Position(x + lineSpacingX * c + center, y - lineSpacingY * r, 0);
         }
 
         public override void HandleInput(GameMenu gameMenu, MultiInputState currentInput, MultiInputState lastInput)
@@ -715,13 +713,13 @@ namespace RCRU.Screens
         private void PlayerSaysNo()
         {
             noState = NoState.Start;
-            yesState = default(YesState?);
+            yesState = null;
         }
 
         private void PlayerSaysYes()
         {
             yesState = YesState.Start;
-            noState = default(NoState?);
+            noState = null;
         }
 
         private void FinishedEditing()

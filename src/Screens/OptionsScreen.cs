@@ -332,7 +332,7 @@ namespace RCRU.Screens
 								uiContext.localSettings.language)).X;
 
 						var dgm = new DrawableGameMenu();
-						var m = new KeepGraphicsChangesModal(this, (GraphicsSettingsMenu)graph, x);
+						var m = new KeepGraphicsChangesModal(this, graph, x);
 						dgm.host = m;
 						dgm.playerIndex = pureLocalHost.playerIndex;
 						var screen = new ModalScreen(

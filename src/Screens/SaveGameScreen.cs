@@ -363,9 +363,8 @@ namespace RCRU.Screens
             string gameName = 
                 String.Format(uiContext.loc.GetSingleString(Symbols.PlayerGameName), 
                     declaredPlayerName);
-            bool success = game.StartNetworkGame(gameState.language, networkGameType, 
+            return game.StartNetworkGame(gameState.language, networkGameType, 
                 serializedJoinedState, declaredPlayerName, gameName);
-            return success;
         }
 
         private string ResolvePlayerName()
@@ -409,8 +408,7 @@ namespace RCRU.Screens
                 attachmentPosition = referencePhotoPosition; 
             }
             var nowRelativePosition = referencePhotoPosition - attachmentPosition;
-            var result = relativeToAlex + nowRelativePosition;
-            return result;
+            return relativeToAlex + nowRelativePosition;
         }
         #region Handle Input
         public override void HandleInput(GameMenu gameMenu, MultiInputState currentInput, 
@@ -500,25 +498,23 @@ namespace RCRU.Screens
         protected override void DrawScreen(DrawableGameMenu gameMenu)
         {
             // closing sequence animation looks weird if we scroll down (but we still want to draw that way)
-            Position p = position; 
-
-            Position position2 = p; 
+            Position drawPosition = position; 
             DrawContext.DrawFilledRectangle(new Vector2(DrawContext.Camera.DisplayBounds.X, 
                 DrawContext.Camera.DisplayBounds.Y), new Vector2(DrawContext.Camera.DisplayBounds.Width, 
                 DrawContext.Camera.DisplayBounds.Height), Color.Black);
 
-            this.Draw(closingSequenceLayer3.CurrentFrame, position2); 
-            this.Draw(closingSequenceLayer2.CurrentFrame, position2);
+            this.Draw(closingSequenceLayer3.CurrentFrame, drawPosition); 
+            this.Draw(closingSequenceLayer2.CurrentFrame, drawPosition);
 
             if (closing)
             {
                 showCircle = false; // stop glitching it out
-                position2.X += 1;
-                this.Draw(closingSequenceLayer1.CurrentFrame, position2);
+                drawPosition.X += 1;
+                this.Draw(closingSequenceLayer1.CurrentFrame, drawPosition);
             }
             else
             {
-                this.Draw(openingSequence.CurrentFrame, position2);
+                this.Draw(openingSequence.CurrentFrame, drawPosition);
 
                 if (opened)
                 {
@@ -562,8 +558,7 @@ namespace RCRU.Screens
             if(current > 0)
                 position.Y -= current * 4; 
 
-            CustomDrawContext context = drawContext;
-            Language language = context.localSettings.language;
+            Language language = drawContext.localSettings.language;
 
             Position savedGamesPosition = position;
             savedGamesPosition.X += 19;
@@ -591,8 +586,8 @@ namespace RCRU.Screens
                 bool won = saveGame.storyProgress != null && saveGame.storyProgress.WonTheGameOrNewGamePlus;
 
                 Color textColor = won ? NESColors.CornflowerBlue : NESColors.White;
-                string lastLevel = context.definitions.GetSingleString(
-                    saveGame.lastLevelBehaviour, language) ?? context.definitions.MissingLevelName;
+                string lastLevel = drawContext.definitions.GetSingleString(
+                    saveGame.lastLevelBehaviour, language) ?? drawContext.definitions.MissingLevelName;
                 string lineText = String.Format("{0}{1} ({2}%)", won ? "+" : "", lastLevel, 
                     saveGame.storyPercentComplete);
 
@@ -620,7 +615,7 @@ namespace RCRU.Screens
                 Position drawPosition = new Position(5, 84 + (-19 * current), 0);
                 frame.Frames[0].Draw(drawContext, drawPosition); 
 
-                string newSaveGame = context.definitions.GetSingleString(Engine.Symbols.NewSaveGame, language); 
+                string newSaveGame = drawContext.definitions.GetSingleString(Engine.Symbols.NewSaveGame, language); 
                 drawContext.DrawString(drawContext.defaultFont, newSaveGame, savedGamesPosition.ToDisplay,
                     NESColors.Jasmine);
             } 
