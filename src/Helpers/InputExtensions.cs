@@ -176,8 +176,7 @@ namespace RCRU.Helpers
         {
             var current = currentState.GetByPlayerIndex(playerIndex);
             var last = lastState.GetByPlayerIndex(playerIndex);
-            var input = new PlayerInput(last, current);
-            return input;
+            return new PlayerInput(last, current);
         }
 
         private static InputState GetByPlayerIndex(this MultiInputState state, PlayerIndex playerIndex)

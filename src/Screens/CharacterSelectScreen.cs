@@ -233,7 +233,7 @@ namespace RCRU.Screens
                         var characterType = menu.selectedCharacters[index].characterType;
                         if (characterType.IsHero())
                         {
-                            MusicManager.SetMenuMusic((SafeSoundEffect)null, true, false);
+                            MusicManager.SetMenuMusic(null, true, false);
                             var nes = new NameEntryScreen(uiContext, game, playerIndex, localContext.GameState, characterType, menu.selectedCharacters[index].GetAnimationSet(uiContext.definitions), this);
                             this.ScreenManager.AddScreen(nes);
                         }

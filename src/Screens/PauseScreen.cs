@@ -100,8 +100,8 @@ namespace RCRU.Screens {
                                    && !(controllerPauseMenu.gameMenu.host is MovesListMenu)
                                    && !(controllerPauseMenu.gameMenu.host is AchievementsListMenu);
             if (canInteract) {
-                bool didAServe = InputExtensions.IsMenuNext(ScreenManager.currentInput, ScreenManager.lastInput, null, out trigger);
-                if (didAServe) {
+                bool nextPressed = InputExtensions.IsMenuNext(ScreenManager.currentInput, ScreenManager.lastInput, null, out trigger);
+                if (nextPressed) {
                     if (!state.currentLevelBehaviour.IsArena) {
                         switch (cardState) {
                             case CardState.Idle:
@@ -169,10 +169,10 @@ namespace RCRU.Screens {
                     ExitScreen();
                 }
 
-                bool didServe = InputExtensions.IsMenuSelect(ScreenManager.currentInput, ScreenManager.lastInput, null, out trigger);
+                bool selectPressed = InputExtensions.IsMenuSelect(ScreenManager.currentInput, ScreenManager.lastInput, null, out trigger);
                 bool isMenu = controllerPauseMenu.gameMenu.host is PauseMenu;
 
-                if (didServe && isMenu && controllerPauseMenu.gameMenu.selectedItemIndex == 5 /* Save */) {
+                if (selectPressed && isMenu && controllerPauseMenu.gameMenu.selectedItemIndex == 5 /* Save */) {
                     // SAVE
                     SaveGame.SaveLocally(localContext, state, localContext.Definitions);
                     dialogueManager.Clear();
@@ -408,8 +408,8 @@ namespace RCRU.Screens {
             if (!isArena) {
                 string levelCaption = uiContext.loc.GetSingleString(Symbols.LevelAbbr);
                 var levelCaptionWidth = (int)uiContext.defaultFont.MeasureString(levelCaption).X + 1;
-                var levelString = (int)uiContext.defaultFont.MeasureString(lvlString).X;
-                var captionAndStatWidth = levelCaptionWidth + levelString;
+                var levelWidth = (int)uiContext.defaultFont.MeasureString(lvlString).X;
+                var captionAndStatWidth = levelCaptionWidth + levelWidth;
 
                 var startX = Math.Max(-84, -64 - captionAndStatWidth / 2);
                 var levelPosition = new Position(startX, 153, 0);

@@ -72,7 +72,7 @@ namespace RCRU.Screens
 			TransitionOnTime = TimeSpan.FromSeconds(1.0 / Math.PI);
 			TransitionOffTime = TransitionOnTime;
 
-			fadeLevel = 5;
+			fadeLevel = MaxFadeLevel;
 		}
 
 		public override void Reset(GameMenu gameMenu)

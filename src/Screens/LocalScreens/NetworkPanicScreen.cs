@@ -40,7 +40,7 @@ namespace RCRU.Screens
 			string cueName = background.CueThisTick();
 			if (!string.IsNullOrWhiteSpace(cueName))
 			{
-				uiContext.audioPlayer.PlayCueGlobal(cueName, (Engine.Actor)null);
+				uiContext.audioPlayer.PlayCueGlobal(cueName, null);
 			}
 			background.Tick();
 		}
