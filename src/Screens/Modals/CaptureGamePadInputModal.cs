@@ -124,11 +124,10 @@ namespace RCRU.Screens.Modals
 				}
 			}
 
-			const int one = 1;
 			int combinedBitCount = IntegerExtensions.CountBitsSet((int)combined);
 			switch (combinedBitCount)
 			{
-				case one:
+				case 1:
 					previousMenu.SetGamePadProfileButton(context, itemIndex, combined);
 					parent.ResetSelectedItemIndex();
 					parent.NextItem(context, definitions, audioPlayer, false);

@@ -123,7 +123,7 @@ namespace RCRU.Screens.Modals
 			switch (button)
 			{
 				case Keys.Escape:
-				case (Keys)0:
+				case Keys.None:
 					audioPlayer.PlayCueGlobal(CueName.NavNegativeSound);
 					direction = TransitionDirection.LeftToRight;
 					break;

@@ -44,10 +44,10 @@ namespace RCRU.Screens.Modals
 			if (itemIndex == 0)
 			{
 				Position startPosition = itemPosition;
-				int secondsRemaining = AutoRejectChangesTimeoutTicks - frameCounter;
+				int ticksRemaining = AutoRejectChangesTimeoutTicks - frameCounter;
 
 				Microsoft.Xna.Framework.Rectangle textZone = new Microsoft.Xna.Framework.Rectangle(startPosition.X - 15, -startPosition.Y, Width - 8, Height - 8);
-				string text = (secondsRemaining / 60).ToString();
+				string text = (ticksRemaining / 60).ToString();
 				drawContext.DrawAlignedString(drawContext.defaultFont, text, textZone, CustomDrawContext.Alignment.MiddleRight, Microsoft.Xna.Framework.Color.White);
 			}
 
